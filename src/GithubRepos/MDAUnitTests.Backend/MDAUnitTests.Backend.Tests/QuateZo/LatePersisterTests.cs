@@ -1,0 +1,6 @@
+namespace QuateZo.Tests
+{
+    public class LatePersisterTests
+    {
+    }
+}
