@@ -7,7 +7,7 @@ using System.Transactions;
 namespace AlneDex.Tests.MVCLayer.Test
 {
     [TestFixture]
-    public class CoreTests : QuateZo.Tests.BaseTest
+    public partial class CoreTests : QuateZo.Tests.BaseTest
     {
         [Test]
         public void RemovedIds()

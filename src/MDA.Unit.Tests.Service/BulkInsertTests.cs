@@ -1,10 +1,10 @@
 using System;
 using MDAUnitTests.Entities.Test;
 using NUnit.Framework;
-using Fenlalio.CommonLibrary;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.Entities;
+using Vortal.CommonLibrary;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.Entities;
 
 namespace QuateZo.Tests
 {

@@ -2,11 +2,11 @@ using System;
 using System.Web.Mvc;
 using MDAUnitTests.Entities.Test;
 using MDAUnitTests.Services.Contracts.Test;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.MvcLib.Controllers;
-using Fenlalio.CommonLibrary.MvcLib.StaticContent;
-using Fenlalio.CommonLibrary.SOA;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.MvcLib.Controllers;
+using Vortal.CommonLibrary.MvcLib.StaticContent;
+using Vortal.CommonLibrary.SOA;
 
 // ReSharper disable once CheckNamespace
 namespace QuateZo.Tests {

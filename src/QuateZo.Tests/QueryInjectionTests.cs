@@ -2,10 +2,10 @@ using System;
 using MDAUnitTests.Entities.Test;
 using MDAUnitTests.Entities.Test.BusinessTransactions;
 using NUnit.Framework;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.Collections;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.Entities;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Collections;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.Entities;
 
 namespace QuateZo.Tests
 {

@@ -17,7 +17,7 @@ using Vortal.CommonLibrary.SOA.Services;
 namespace AlneDex.Tests.MVCLayer.Test {
 
     [TestFixture]
-    public class CoreTests: QuateZo.Tests.BaseTest
+    public partial class CoreTests: QuateZo.Tests.BaseTest
     {
         [Test]
         public void QueryResultSet()

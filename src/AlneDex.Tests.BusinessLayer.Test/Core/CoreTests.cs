@@ -10,7 +10,7 @@ using System.Threading;
 namespace AlneDex.Tests.BusinessLayer.Test
 {
     [TestFixture]
-    public class CoreTests : BaseTest
+    public partial class CoreTests : BaseTest
     {     
         [Test]
         public void VersionDate()

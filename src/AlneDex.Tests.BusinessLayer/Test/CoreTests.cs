@@ -17,7 +17,7 @@ using Vortal.CommonLibrary.MvcLib;
 namespace AlneDex.Tests.BusinessLayer.Test
 {
     [TestFixture]
-    public class CoreTests : BaseTest
+    public partial class CoreTests : BaseTest
     {
         [Test]
         // AddedIds für Aggregationslisten sind leer statt zu erwarten zu sein bei Persist für bereits gespeicherte Entität

@@ -4,14 +4,14 @@ using MDAUnitTests.Entities.Test;
 using NUnit.Framework;
 using System;
 using System.Linq;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.Entities;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.Entities;
 
 namespace AlneDex.Tests.BusinessLayer.Test
 {
     [TestFixture]
-    public class CoreTests : BaseTest
+    public partial class CoreTests : BaseTest
     {
         [Test]
         public void CUD()

@@ -6,12 +6,12 @@ using EntityRequests = MDAUnitTests.Services.Contracts.Test;
 using QuateZo.Tests;
 using Newtonsoft.Json;
 using NUnit.Framework;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.Collections;
-using Fenlalio.CommonLibrary.MvcLib;
-using Fenlalio.CommonLibrary.MvcLib.Models;
-using Fenlalio.CommonLibrary.MvcLib.TreeModel;
-using Fenlalio.CommonLibrary.SOA;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.Collections;
+using Vortal.CommonLibrary.MvcLib;
+using Vortal.CommonLibrary.MvcLib.Models;
+using Vortal.CommonLibrary.MvcLib.TreeModel;
+using Vortal.CommonLibrary.SOA;
 using GeneratedTest = MDAUnitTests.Services.Contracts.Test.Generated;
 using Tasks = System.Threading.Tasks;
 

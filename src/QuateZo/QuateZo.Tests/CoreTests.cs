@@ -16,7 +16,7 @@ using WifeModel = MDAUnitTests.Mvc.Test.Models.WifeModel;
 namespace AlneDex.Tests.MVCLayer.Test
 {
     [TestFixture]
-    public class CoreTests : BaseTest
+    public partial class CoreTests : BaseTest
     {
         [Test]
         public void MultiReferencedCompositions()

@@ -7,11 +7,11 @@ using MDAUnitTests.Entities.Test;
 using MDAUnitTests.Services.Contracts.Test;
 using MDAUnitTests.Utils.TestCases;
 using NUnit.Framework;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.Collections;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.Entities;
-using Fenlalio.CommonLibrary.SOA;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Collections;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.Entities;
+using Vortal.CommonLibrary.SOA;
 using MDAUnitTests.Mvc.Test.Models;
 
 namespace QuateZo.Tests
@@ -204,7 +204,7 @@ namespace QuateZo.Tests
             }
         }
 
-        private static void AssertAuditFields(SampleEntity ent, Fenlalio.CommonLibrary.BusinessTransactions.BusinessTransaction saveBt)
+        private static void AssertAuditFields(SampleEntity ent, Vortal.CommonLibrary.BusinessTransactions.BusinessTransaction saveBt)
         {
             Assert.IsNotNull(ent.AuditFields);
             Assert.AreEqual(saveBt.ResponsibleUser, ent.AuditFields.CreateAuthor);

@@ -10,7 +10,7 @@ using MDAUnitTests.Mvc.Test.Models;
 namespace AlneDex.Tests.MVCLayer.Test
 {
     [TestFixture]
-    public class CoreTests : QuateZo.Tests.BaseTest
+    public partial class CoreTests : QuateZo.Tests.BaseTest
     {
         #region [Tests Methods]
 

@@ -4,18 +4,13 @@ using System.Linq;
 using NUnit.Framework;
 using System.Diagnostics;
 using Vortal.CommonLibrary.Entities;
-using Vortal.CommonLibrary.Entities.CriteriaLogic;
-using Vortal.CommonLibrary.Services.EntityServices;
 using Vortal.CommonLibrary.BusinessTransactions;
 using MDAUnitTests.Entities.Test;
-using Vortal.CommonLibrary.Services.EntityServices.Interface;
-using MDAUnitTests.Entities.Security;
-using Vortal.CommonLibrary.Services;
 using QuateZo.Tests;
 namespace AlneDex.Tests.BusinessLayer.Test
 {
     [TestFixture]
-    public class CoreTests : BaseTest
+    public partial class CoreTests : BaseTest
     {
        
         [Ignore]

@@ -1,18 +1,14 @@
 using System;
 using MDAUnitTests.Entities.Test;
-using MDAUnitTests.Contracts.Services;
 using Moq;
-using MDAUnitTests.Mvc.Factories;
 using System.Linq;
 using MDAUnitTests.Entities;
 using QuateZo.Tests;
 using Vortal.CommonLibrary.Entities;
 using Vortal.CommonLibrary.BusinessTransactions;
-using Vortal.CommonLibrary.Forms;
 
 using NUnit.Framework;
 using System.Diagnostics;
-using MDAUnitTests.Forms;
 
 namespace AlneDex.Tests.BusinessLayer.Test
 {

@@ -1,15 +1,15 @@
 using System.Transactions;
 using NUnit.Framework;
-using Fenlalio.CommonLibrary.SOA;
+using Vortal.CommonLibrary.SOA;
 using MDAUnitTests.Mvc.Test;
 using MDAUnitTests.Mvc.Test.Models;
 using MDAUnitTests.Services.Contracts.Test;
-using Fenlalio.CommonLibrary.MvcLib.TreeModel;
-using Fenlalio.CommonLibrary.MvcLib.Models;
-using Fenlalio.CommonLibrary.MvcLib;
+using Vortal.CommonLibrary.MvcLib.TreeModel;
+using Vortal.CommonLibrary.MvcLib.Models;
+using Vortal.CommonLibrary.MvcLib;
 using Moq;
 using MDAUnitTests.Entities.Generated;
-using Fenlalio.CommonLibrary.Collections;
+using Vortal.CommonLibrary.Collections;
 using QuateZo.Tests;
 
 namespace AlneDex.Tests.MVCLayer.Test

@@ -1,6 +1,6 @@
 using NUnit.Framework;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.MvcLib.TreeModel;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.MvcLib.TreeModel;
 using MDAUnitTests.Mvc.Test.Models;
 using QuateZo.Tests;
 using MDAUnitTests.Mvc.Test.Models.Generated;

@@ -1,14 +1,14 @@
 using NUnit.Framework;
 using MDAUnitTests.Entities;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.MvcLib.STS;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.MvcLib.STS;
 using MDAUnitTests.Mvc.Test.Models;
-using Fenlalio.CommonLibrary.Entities;
+using Vortal.CommonLibrary.Entities;
 using System;
-using Fenlalio.CommonLibrary.MvcLib.TreeModel;
-using Fenlalio.CommonLibrary.MvcLib.Models;
-using Fenlalio.CommonLibrary.MvcLib;
+using Vortal.CommonLibrary.MvcLib.TreeModel;
+using Vortal.CommonLibrary.MvcLib.Models;
+using Vortal.CommonLibrary.MvcLib;
 using MDAUnitTests.Services.Contracts.Test;
 
 namespace QuateZo.Tests

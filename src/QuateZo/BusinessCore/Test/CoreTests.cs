@@ -5,20 +5,16 @@ using NUnit.Framework;
 using Vortal.CommonLibrary.Entities;
 using Vortal.CommonLibrary.BusinessTransactions;
 using System.Diagnostics;
-using Vortal.CommonLibrary.Services;
 using MDAUnitTests.Entities.Test;
 
 using Vortal.CommonLibrary.Collections;
-using Vortal.CommonLibrary.Locks;
-using QuateZo.Adapters.Core;
 using QuateZo.Tests;
-using QuateZo.Adapters;
 using Vortal.CommonLibrary.Common;
 
 namespace AlneDex.Tests.BusinessLayer.Test
 {
     [TestFixture()]
-    public class CoreTests : BaseTest
+    public partial class CoreTests : BaseTest
     {
         /// <summary>
         /// Tests all derived composition type relationships (unary rel.) with both directions

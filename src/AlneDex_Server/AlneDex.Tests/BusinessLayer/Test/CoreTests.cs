@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NUnit.Framework;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.Entities;
-using Fenlalio.CommonLibrary.Entities.Config;
-using Fenlalio.CommonLibrary.DataAccess.UOW;
-using Fenlalio.CommonLibrary.Entities.Dal;
-using Fenlalio.CommonLibrary.Log;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Entities;
+using Vortal.CommonLibrary.Entities.Dal;
 using QuateZo.Tests;
 using System.Transactions;
 
@@ -21,7 +18,7 @@ namespace AlneDex.Tests.BusinessLayer.Test
     /// This test class will hold all the unit tests for the transaction and related base objects
     /// </summary>
     [TestFixture]
-    public class CoreTests : BaseTest
+    public partial class CoreTests : BaseTest
     {
         #region Multi-referenced compositions
 
@@ -154,7 +151,7 @@ namespace AlneDex.Tests.BusinessLayer.Test
 
         #region helpers
 
-        private static AggregatedEntity CreateAggregatedEntity()
+        private AggregatedEntity CreateAggregatedEntity()
         {
             AggregatedEntity aggregatedEntity = new AggregatedEntity();
             aggregatedEntity.Name = "SampleAgg";

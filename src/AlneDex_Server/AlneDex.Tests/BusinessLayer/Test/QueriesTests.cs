@@ -1,16 +1,13 @@
 using System;
 using System.Linq;
 using System.Text;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.DataAccess.UOW;
-using Fenlalio.CommonLibrary.Entities.Dal;
-using Fenlalio.CommonLibrary.Entities.Config;
-using Fenlalio.CommonLibrary.Entities.Queries;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Entities.Dal;
+using Vortal.CommonLibrary.Entities.Queries;
 using NUnit.Framework;
 using MDAUnitTests.Entities.Test;
 using MDAUnitTests.Entities;
-using Fenlalio.CommonLibrary.Log;
 using QuateZo.Tests;
 using System.Transactions;
 

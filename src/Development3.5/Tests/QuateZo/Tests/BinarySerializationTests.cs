@@ -6,7 +6,7 @@ using NUnit.Framework;
 using Moq;
 using MDAUnitTests.Entities.Test;
 using System.IO;
-using Fenlalio.CommonLibrary.Entities;
+using Vortal.CommonLibrary.Entities;
 
 namespace QuateZo.Tests
 {

@@ -1,5 +1,4 @@
 using System;
-using MDAUnitTests.Services.Contracts.Entities;
 using NUnit.Framework;
 using Vortal.CommonLibrary.Common;
 using ExecutionContext = Vortal.CommonLibrary.Common.ExecutionContext;

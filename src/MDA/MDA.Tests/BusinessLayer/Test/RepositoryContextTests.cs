@@ -3,10 +3,10 @@
 using System;
 using System.Linq;
 using MDAUnitTests.Entities.Test;
-using Fenlalio.CommonLibrary.BusinessTransactions;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.Collections;
-using Fenlalio.CommonLibrary.Entities;
+using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.Collections;
+using Vortal.CommonLibrary.Entities;
 
 using NUnit.Framework;
 

@@ -6,10 +6,10 @@ using MDAUnitTests.Entities;
 using MDAUnitTests.Mvc.Test.Models;
 using MDAUnitTests.Services.Contracts.Test;
 using NUnit.Framework;
-using Fenlalio.CommonLibrary.Collections;
-using Fenlalio.CommonLibrary.Common;
-using Fenlalio.CommonLibrary.MvcLib.TreeModel;
-using Fenlalio.CommonLibrary.SOA;
+using Vortal.CommonLibrary.Collections;
+using Vortal.CommonLibrary.Common;
+using Vortal.CommonLibrary.MvcLib.TreeModel;
+using Vortal.CommonLibrary.SOA;
 
 namespace AlneDex.Tests.MVCLayer.Test
 {
