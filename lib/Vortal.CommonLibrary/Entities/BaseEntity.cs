@@ -28,6 +28,7 @@ namespace Vortal.CommonLibrary.Entities
         private Dictionary<string, object> _values;
         private Dictionary<string, BaseEntity> _references;
         private Dictionary<string, IRelationList> _lists;
+        private Dictionary<string, AggregationIdList> _idLists;
         private HashSet<string> _loaded;
         private List<BaseEntity> _orphans;
         private bool _isNew = true;
@@ -95,6 +96,9 @@ namespace Vortal.CommonLibrary.Entities
             if (_lists != null)
                 foreach (IRelationList list in _lists.Values)
                     list.MarkPersisted();
+            if (_idLists != null)
+                foreach (AggregationIdList ids in _idLists.Values)
+                    ids.MarkPersisted();
         }
 
         #region Values and relationships, for the generated classes
@@ -186,12 +190,16 @@ namespace Vortal.CommonLibrary.Entities
 
         protected EntityList<T> GetList<T>([CallerMemberName] string name = null) where T : class
         {
+            EntityProperty property = MetaData[name];
             if (_lists == null)
                 _lists = new Dictionary<string, IRelationList>();
+            bool aggregation = property.Kind == RelationKind.Aggregation;
             if (!_lists.TryGetValue(name, out IRelationList list))
-                _lists.Add(name, list = new EntityList<T>(this, MetaData[name]));
-            if (_materialized && Load(name))
-                list.Load(DataLayer.Children(MetaData[name], this));
+                _lists.Add(name, list = new EntityList<T>(this, property, aggregation ? GetIds(name) : null));
+            if (aggregation)
+                ((EntityList<T>)list).Synchronize(id => Repository.For(property.EntityType).Find(id) as T);
+            else if (_materialized && Load(name))
+                list.Load(DataLayer.Children(property, this));
             return (EntityList<T>)list;
         }
 
@@ -206,11 +214,18 @@ namespace Vortal.CommonLibrary.Entities
             list.AddRange(items);
         }
 
-        /// <summary>The ids of an aggregation list, with those added and removed since it was persisted.</summary>
+        /// <summary>The ids of an aggregation list, in step with its entities.</summary>
         protected AggregationIdList GetIds(string listName)
         {
-            var list = (IRelationList)MetaData[listName].Property.GetValue(this);
-            return new AggregationIdList(list.Cast<BaseEntity>().Select(e => e.Id).ToList(), list.AddedIds, list.RemovedIds);
+            if (_idLists == null)
+                _idLists = new Dictionary<string, AggregationIdList>();
+            if (!_idLists.TryGetValue(listName, out AggregationIdList ids))
+            {
+                _idLists.Add(listName, ids = new AggregationIdList());
+                if (_materialized)
+                    ids.Load(DataLayer.LinkedIds(MetaData[listName], this));
+            }
+            return ids;
         }
 
         /// <summary>Whether a relationship holds something in memory, without loading it ("<c>XFilled</c>" asks of X).</summary>
@@ -259,6 +274,11 @@ namespace Vortal.CommonLibrary.Entities
         internal IRelationList LoadedList(string name)
         {
             return _lists != null && _lists.TryGetValue(name, out IRelationList list) ? list : null;
+        }
+
+        internal AggregationIdList LoadedIds(string name)
+        {
+            return _idLists != null && _idLists.TryGetValue(name, out AggregationIdList ids) ? ids : null;
         }
 
         internal BaseEntity LoadedReference(string name)
@@ -317,7 +337,13 @@ namespace Vortal.CommonLibrary.Entities
                 if (mine != theirs)
                     return Differs(reference.IdName, mine, theirs);
             }
-            foreach (EntityProperty child in MetaData.Children.Concat(MetaData.AggregationLists))
+            foreach (EntityProperty list in MetaData.AggregationLists)
+            {
+                List<long> mine = GetIds(list.Name).ToList(), theirs = other.GetIds(list.Name).ToList();
+                if (!mine.SequenceEqual(theirs))
+                    return Differs(list.Name + "Ids", string.Join(",", mine), string.Join(",", theirs));
+            }
+            foreach (EntityProperty child in MetaData.Children)
             {
                 object mine = child.Property.GetValue(this), theirs = child.Property.GetValue(other);
                 if (child.IsList)
@@ -326,7 +352,7 @@ namespace Vortal.CommonLibrary.Entities
                     if (myItems.Count != theirItems.Count)
                         return Differs(child.Name + ".Count", myItems.Count, theirItems.Count);
                     for (int i = 0; i < myItems.Count; i++)
-                        if (child.Kind == RelationKind.Aggregation ? ((BaseEntity)myItems[i]).Id != ((BaseEntity)theirItems[i]).Id : !Equals(myItems[i], theirItems[i]))
+                        if (!Equals(myItems[i], theirItems[i]))
                             return Differs(child.Name + "[" + i + "]", myItems[i], theirItems[i]);
                 }
                 else if (!Equals(mine, theirs))

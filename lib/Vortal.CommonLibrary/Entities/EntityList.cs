@@ -11,7 +11,6 @@ namespace Vortal.CommonLibrary.Entities
         void Load(IEnumerable<BaseEntity> items);
         void MarkPersisted();
         List<long> RemovedIds { get; }
-        List<long> AddedIds { get; }
     }
 
     /// <summary>
@@ -24,6 +23,8 @@ namespace Vortal.CommonLibrary.Entities
         private readonly List<long> _persistedIds = new List<long>();
         private readonly BaseEntity _owner;
         private readonly EntityProperty _property;
+        private readonly AggregationIdList _ids;
+        private int _idsVersion = -1;
 
         public EntityList()
         {
@@ -34,10 +35,11 @@ namespace Vortal.CommonLibrary.Entities
             _items.AddRange(items);
         }
 
-        internal EntityList(BaseEntity owner, EntityProperty property)
+        internal EntityList(BaseEntity owner, EntityProperty property, AggregationIdList ids)
         {
             _owner = owner;
             _property = property;
+            _ids = ids;
         }
 
         public int Count => _items.Count;
@@ -60,12 +62,6 @@ namespace Vortal.CommonLibrary.Entities
         public List<long> RemovedIds
         {
             get { return _persistedIds.Where(id => !_items.Any(item => Id(item) == id)).ToList(); }
-        }
-
-        /// <summary>The ids of items in the list that were not in it when it was last persisted.</summary>
-        public List<long> AddedIds
-        {
-            get { return _items.Select(Id).Where(id => !_persistedIds.Contains(id)).ToList(); }
         }
 
         public void Add(T item)
@@ -150,6 +146,17 @@ namespace Vortal.CommonLibrary.Entities
             ((IRelationList)this).MarkPersisted();
         }
 
+        /// <summary>Makes an aggregation list hold the entities of its ids again, once they changed by themselves.</summary>
+        internal void Synchronize(Func<long, T> find)
+        {
+            if (_idsVersion == _ids.Version)
+                return;
+            List<T> old = _items.ToList();
+            _items.Clear();
+            _items.AddRange(_ids.Select(id => old.FirstOrDefault(item => Id(item) == id) ?? find(id)));
+            _idsVersion = _ids.Version;
+        }
+
         void IRelationList.MarkPersisted()
         {
             _persistedIds.Clear();
@@ -163,29 +170,124 @@ namespace Vortal.CommonLibrary.Entities
 
         private void Added(T item)
         {
-            if (_owner != null && _property.Kind != RelationKind.Aggregation)
+            if (_ids != null)
+            {
+                _ids.Add(Id(item));
+                _idsVersion = _ids.Version;
+            }
+            else if (_owner != null)
+            {
                 ((BaseEntity)(object)item).SetOwner(_property.BackReference, _owner);
+            }
         }
 
         private void Removed(T item)
         {
-            if (_owner != null && _property.Kind != RelationKind.Aggregation && !_items.Contains(item))
+            if (_ids != null)
+            {
+                _ids.Remove(Id(item));
+                _idsVersion = _ids.Version;
+            }
+            else if (_owner != null && !_items.Contains(item))
+            {
                 ((BaseEntity)(object)item).SetOwner(_property.BackReference, null);
+            }
         }
     }
 
-    /// <summary>The ids of an aggregation list: those it holds, those added and those removed since it was persisted.</summary>
-    public class AggregationIdList
+    /// <summary>
+    /// The ids of an aggregation list, in step with its entities: those added since it was persisted and
+    /// those removed from it are listed apart (each list exists once something went in it).
+    /// </summary>
+    public class AggregationIdList : IList<long>, IReadOnlyList<long>
     {
-        public AggregationIdList(List<long> ids, List<long> addedIds, List<long> removedIds)
+        private readonly List<long> _ids = new List<long>();
+        private readonly List<long> _persistedIds = new List<long>();
+
+        public List<long> AddedIds { get; private set; }
+
+        public List<long> RemovedIds { get; private set; }
+
+        internal int Version { get; private set; }
+
+        public int Count => _ids.Count;
+
+        public bool IsReadOnly => false;
+
+        public long this[int index]
         {
-            Ids = ids;
-            AddedIds = addedIds;
-            RemovedIds = removedIds;
+            get { return _ids[index]; }
+            set
+            {
+                RemoveAt(index);
+                Insert(index, value);
+            }
         }
 
-        public List<long> Ids { get; }
-        public List<long> AddedIds { get; }
-        public List<long> RemovedIds { get; }
+        public void Add(long id)
+        {
+            Insert(_ids.Count, id);
+        }
+
+        public void Insert(int index, long id)
+        {
+            _ids.Insert(index, id);
+            Version++;
+            if (RemovedIds != null && RemovedIds.Remove(id))
+                return;
+            if (!_persistedIds.Contains(id))
+                (AddedIds ?? (AddedIds = new List<long>())).Add(id);
+        }
+
+        public bool Remove(long id)
+        {
+            int index = _ids.IndexOf(id);
+            if (index >= 0)
+                RemoveAt(index);
+            return index >= 0;
+        }
+
+        public void RemoveAt(int index)
+        {
+            long id = _ids[index];
+            _ids.RemoveAt(index);
+            Version++;
+            if (AddedIds != null && AddedIds.Remove(id))
+                return;
+            if (_persistedIds.Contains(id))
+                (RemovedIds ?? (RemovedIds = new List<long>())).Add(id);
+        }
+
+        public void Clear()
+        {
+            while (_ids.Count > 0)
+                RemoveAt(_ids.Count - 1);
+        }
+
+        public int IndexOf(long id) => _ids.IndexOf(id);
+
+        public bool Contains(long id) => _ids.Contains(id);
+
+        public void CopyTo(long[] array, int arrayIndex) => _ids.CopyTo(array, arrayIndex);
+
+        public IEnumerator<long> GetEnumerator() => _ids.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>The ids as read from the database.</summary>
+        internal void Load(IEnumerable<long> ids)
+        {
+            _ids.AddRange(ids);
+            MarkPersisted();
+        }
+
+        internal void MarkPersisted()
+        {
+            _persistedIds.Clear();
+            _persistedIds.AddRange(_ids);
+            AddedIds = null;
+            RemovedIds = null;
+            Version++;
+        }
     }
 }

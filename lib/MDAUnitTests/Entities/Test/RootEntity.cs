@@ -36,7 +36,7 @@ namespace MDAUnitTests.Entities.Test
 
         public AggregationIdList ListAggregationIds => GetIds(nameof(ListAggregation));
 
-        public bool ListAggregationRemovedIdsFilled => ListAggregationIds.RemovedIds.Count > 0;
+        public bool ListAggregationRemovedIdsFilled => ListAggregationIds.RemovedIds?.Count > 0;
     }
 
     /// <summary>A row of the JoinTest query: a grand child under the simple composition of a root.</summary>

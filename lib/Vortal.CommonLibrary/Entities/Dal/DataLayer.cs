@@ -118,15 +118,6 @@ namespace Vortal.CommonLibrary.Entities.Dal
         internal static IEnumerable<BaseEntity> Children(EntityProperty property, BaseEntity owner)
         {
             EntityMetadata meta = EntityMetadata.For(property.EntityType);
-            if (property.Kind == RelationKind.Aggregation)
-            {
-                TableFor(property.Owner);
-                Table links = Database.GetTable(property.LinkTable);
-                List<object[]> rows = links.Where("OwnerId", owner.Id).ToList();
-                Log(property.LinkTable + "GetByOwnerId", rows.Count, 1);
-                Repository repository = Repository.For(property.EntityType);
-                return rows.Select(row => repository.Find((long)row[2])).ToList();
-            }
             Table table = TableFor(meta);
             string column = property.BackReference + "Id";
             List<BaseEntity> children = table.Where(column, owner.Id).Select(row => Materialize(meta, table, row, false)).ToList();
@@ -134,6 +125,15 @@ namespace Vortal.CommonLibrary.Entities.Dal
             foreach (BaseEntity child in children)
                 child.AttachOwner(property.BackReference, owner);
             return children;
+        }
+
+        /// <summary>The ids an aggregation list of an owner links to, in the order they were linked.</summary>
+        internal static IEnumerable<long> LinkedIds(EntityProperty property, BaseEntity owner)
+        {
+            TableFor(property.Owner);
+            List<long> ids = Database.GetTable(property.LinkTable).Where("OwnerId", owner.Id).Select(link => (long)link[2]).ToList();
+            Log(property.LinkTable + "GetByOwnerId", ids.Count, 1);
+            return ids;
         }
 
         private static void Save(BaseEntity entity, bool isRoot)
@@ -187,17 +187,17 @@ namespace Vortal.CommonLibrary.Entities.Dal
             }
             foreach (EntityProperty property in meta.AggregationLists)
             {
-                IRelationList list = entity.LoadedList(property.Name);
-                if (list == null)
+                AggregationIdList ids = entity.LoadedIds(property.Name);
+                if (ids == null)
                     continue;
                 Table links = Database.GetTable(property.LinkTable);
-                List<long> removedIds = list.RemovedIds;
+                List<long> removedIds = ids.RemovedIds ?? new List<long>(), addedIds = ids.AddedIds ?? new List<long>();
                 foreach (object[] link in links.Where("OwnerId", entity.Id).Where(link => removedIds.Contains((long)link[2])).ToList())
                     links.Delete((long)link[0]);
-                foreach (long added in list.AddedIds)
+                foreach (long added in addedIds)
                     links.Insert(new object[] { entity.Id, added });
-                if (removedIds.Count > 0 || list.AddedIds.Count > 0)
-                    Log(property.LinkTable + "Save", list.AddedIds.Count, 1);
+                if (removedIds.Count > 0 || addedIds.Count > 0)
+                    Log(property.LinkTable + "Save", addedIds.Count, 1);
             }
             entity.MarkOld();
         }
