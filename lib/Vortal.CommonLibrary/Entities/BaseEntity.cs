@@ -5,17 +5,20 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Transactions;
 using Vortal.CommonLibrary.BusinessTransactions;
+using Vortal.CommonLibrary.Common;
 using Vortal.CommonLibrary.Entities.Dal;
 
 namespace Vortal.CommonLibrary.Entities
 {
-    /// <summary>When and by whom an entity was created and last changed; read only when asked for.</summary>
+    /// <summary>When, by whom and from which application an entity was created and last changed; read only when asked for.</summary>
     public class AuditFields
     {
         public DateTime CreateDate { get; set; }
-        public string CreateUser { get; set; }
+        public string CreateAuthor { get; set; }
+        public ApplicationNamesEnum CreateAppName { get; set; }
         public DateTime VersionDate { get; set; }
-        public string VersionUser { get; set; }
+        public string VersionAuthor { get; set; }
+        public ApplicationNamesEnum VersionAppName { get; set; }
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Vortal.CommonLibrary.Collections;
 
 namespace Vortal.CommonLibrary.Entities
 {
@@ -15,11 +16,10 @@ namespace Vortal.CommonLibrary.Entities
 
     /// <summary>
     /// A list of entities. Owned by an entity's composition, association or aggregation, it keeps the
-    /// back-references of its items in step and knows which persisted items were removed and which added.
+    /// back-references of its items in step and knows which persisted items were removed.
     /// </summary>
-    public class EntityList<T> : IList<T>, IReadOnlyList<T>, IRelationList where T : class
+    public class EntityList<T> : CustomList<T>, IList<T>, IRelationList where T : class
     {
-        private readonly List<T> _items = new List<T>();
         private readonly List<long> _persistedIds = new List<long>();
         private readonly BaseEntity _owner;
         private readonly EntityProperty _property;
@@ -30,9 +30,8 @@ namespace Vortal.CommonLibrary.Entities
         {
         }
 
-        public EntityList(IEnumerable<T> items)
+        public EntityList(IEnumerable<T> items) : base(items)
         {
-            _items.AddRange(items);
         }
 
         internal EntityList(BaseEntity owner, EntityProperty property, AggregationIdList ids)
@@ -42,17 +41,13 @@ namespace Vortal.CommonLibrary.Entities
             _ids = ids;
         }
 
-        public int Count => _items.Count;
-
-        public bool IsReadOnly => false;
-
-        public T this[int index]
+        public new T this[int index]
         {
-            get { return _items[index]; }
+            get { return base[index]; }
             set
             {
-                T old = _items[index];
-                _items[index] = value;
+                T old = base[index];
+                base[index] = value;
                 Removed(old);
                 Added(value);
             }
@@ -61,28 +56,28 @@ namespace Vortal.CommonLibrary.Entities
         /// <summary>The ids of persisted items that are no longer in the list.</summary>
         public List<long> RemovedIds
         {
-            get { return _persistedIds.Where(id => !_items.Any(item => Id(item) == id)).ToList(); }
+            get { return _persistedIds.Where(id => !this.Any(item => Id(item) == id)).ToList(); }
         }
 
-        public void Add(T item)
+        public new void Add(T item)
         {
-            _items.Add(item);
+            base.Add(item);
             Added(item);
         }
 
-        public void AddRange(IEnumerable<T> items)
+        public new void AddRange(IEnumerable<T> items)
         {
-            foreach (T item in items)
+            foreach (T item in items.ToList())
                 Add(item);
         }
 
-        public void Insert(int index, T item)
+        public new void Insert(int index, T item)
         {
-            _items.Insert(index, item);
+            base.Insert(index, item);
             Added(item);
         }
 
-        public bool Remove(T item)
+        public new bool Remove(T item)
         {
             int index = IndexOf(item);
             if (index < 0)
@@ -91,58 +86,39 @@ namespace Vortal.CommonLibrary.Entities
             return true;
         }
 
-        public void RemoveAt(int index)
+        public new void RemoveAt(int index)
         {
-            T item = _items[index];
-            _items.RemoveAt(index);
+            T item = base[index];
+            base.RemoveAt(index);
             Removed(item);
         }
 
-        public void RemoveRange(int index, int count)
+        public new void RemoveRange(int index, int count)
         {
             for (int i = 0; i < count; i++)
                 RemoveAt(index);
         }
 
-        public void Clear()
+        public new void Clear()
         {
-            while (_items.Count > 0)
-                RemoveAt(_items.Count - 1);
+            while (Count > 0)
+                RemoveAt(Count - 1);
         }
 
-        public int IndexOf(T item)
+        /// <summary>Where the very item stands (entities equal by content are still other items).</summary>
+        public new int IndexOf(T item)
         {
-            return _items.FindIndex(candidate => ReferenceEquals(candidate, item));
+            return FindIndex(candidate => ReferenceEquals(candidate, item));
         }
 
-        public bool Contains(T item)
+        public new bool Contains(T item)
         {
             return IndexOf(item) >= 0;
         }
 
-        public void ForEach(Action<T> action)
-        {
-            _items.ToList().ForEach(action);
-        }
-
-        public void CopyTo(T[] array, int arrayIndex)
-        {
-            _items.CopyTo(array, arrayIndex);
-        }
-
-        public IEnumerator<T> GetEnumerator()
-        {
-            return _items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
         void IRelationList.Load(IEnumerable<BaseEntity> items)
         {
-            _items.AddRange(items.Cast<T>());
+            base.AddRange(items.Cast<T>());
             ((IRelationList)this).MarkPersisted();
         }
 
@@ -151,16 +127,16 @@ namespace Vortal.CommonLibrary.Entities
         {
             if (_idsVersion == _ids.Version)
                 return;
-            List<T> old = _items.ToList();
-            _items.Clear();
-            _items.AddRange(_ids.Select(id => old.FirstOrDefault(item => Id(item) == id) ?? find(id)));
+            List<T> old = this.ToList();
+            base.Clear();
+            base.AddRange(_ids.Select(id => old.FirstOrDefault(item => Id(item) == id) ?? find(id)));
             _idsVersion = _ids.Version;
         }
 
         void IRelationList.MarkPersisted()
         {
             _persistedIds.Clear();
-            _persistedIds.AddRange(_items.Select(Id).Where(id => id != 0));
+            _persistedIds.AddRange(this.Select(Id).Where(id => id != 0));
         }
 
         private static long Id(T item)
@@ -188,7 +164,7 @@ namespace Vortal.CommonLibrary.Entities
                 _ids.Remove(Id(item));
                 _idsVersion = _ids.Version;
             }
-            else if (_owner != null && !_items.Contains(item))
+            else if (_owner != null && !Contains(item))
             {
                 ((BaseEntity)(object)item).SetOwner(_property.BackReference, null);
             }

@@ -16,7 +16,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
     /// </summary>
     public static class DataLayer
     {
-        private static readonly string[] AuditColumns = { "CreateDate", "CreateUser", "VersionDate", "VersionUser" };
+        private const int AuditColumns = 6;
 
         /// <summary>The table of an entity class, created from its metadata (with those it references) the first time.</summary>
         public static Table TableFor(EntityMetadata meta)
@@ -28,9 +28,11 @@ namespace Vortal.CommonLibrary.Entities.Dal
             {
                 new Column("VersionNumber", typeof(int), false),
                 new Column("CreateDate", typeof(DateTime), false),
-                new Column("CreateUser", typeof(string)),
+                new Column("CreateAuthor", typeof(string)),
+                new Column("CreateAppName", typeof(ApplicationNamesEnum), false),
                 new Column("VersionDate", typeof(DateTime), false),
-                new Column("VersionUser", typeof(string))
+                new Column("VersionAuthor", typeof(string)),
+                new Column("VersionAppName", typeof(ApplicationNamesEnum), false)
             };
             columns.AddRange(meta.Attributes.Select(a => new Column(a.Name, a.Property.PropertyType,
                 !a.Property.PropertyType.IsValueType || Nullable.GetUnderlyingType(a.Property.PropertyType) != null)));
@@ -104,12 +106,12 @@ namespace Vortal.CommonLibrary.Entities.Dal
         internal static void Execute(EntityMetadata meta, string name, Func<IEnumerable<BaseEntity>, IEnumerable<BaseEntity>> select, Action<BaseEntity> change)
         {
             Table table = TableFor(meta);
-            DateTime now = DateTime.UtcNow;
+            object[] audit = Audit();
             foreach (BaseEntity entity in select(table.Rows().Select(row => Materialize(meta, table, row, false))).ToList())
             {
                 change(entity);
                 object[] old = table.Get(entity.Id);
-                table.Update(entity.Id, Row(entity, meta, entity.VersionNumber + 1, (DateTime)old[2], (string)old[3], now, CurrentUser()));
+                table.Update(entity.Id, Row(entity, meta, entity.VersionNumber + 1, old.Skip(2).Take(3).ToArray(), audit));
             }
             Log(meta.Name + name);
         }
@@ -142,11 +144,10 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 return;
             EntityMetadata meta = entity.MetaData;
             Table table = TableFor(meta);
-            DateTime now = DateTime.UtcNow;
-            string user = CurrentUser();
+            object[] audit = Audit();
             if (entity.IsNew)
             {
-                entity.Id = table.Insert(Row(entity, meta, 1, now, user, now, user));
+                entity.Id = table.Insert(Row(entity, meta, 1, audit, audit));
                 entity.VersionNumber = 1;
                 Log(meta.Name + "Insert", 1, 1);
                 BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Insert, 0, isRoot);
@@ -157,7 +158,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 object[] old = table.Get(entity.Id);
                 int version = entity.VersionNumber;
                 if (old != null)
-                    table.Update(entity.Id, Row(entity, meta, version + 1, (DateTime)old[2], (string)old[3], now, user));
+                    table.Update(entity.Id, Row(entity, meta, version + 1, old.Skip(2).Take(3).ToArray(), audit));
                 entity.VersionNumber = version + 1;
                 Log(meta.Name + "Update", 1, 1);
                 BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Modify, version, isRoot);
@@ -224,9 +225,13 @@ namespace Vortal.CommonLibrary.Entities.Dal
             entity.IsDeleted = true;
         }
 
-        private static object[] Row(BaseEntity entity, EntityMetadata meta, int version, DateTime created, string createdBy, DateTime changed, string changedBy)
+        /// <param name="created">The date, author and application of the creation.</param>
+        /// <param name="changed">The date, author and application of this version.</param>
+        private static object[] Row(BaseEntity entity, EntityMetadata meta, int version, object[] created, object[] changed)
         {
-            var row = new List<object> { version, created, createdBy, changed, changedBy };
+            var row = new List<object> { version };
+            row.AddRange(created);
+            row.AddRange(changed);
             row.AddRange(meta.Attributes.Select(a => a.Property.GetValue(entity)));
             row.AddRange(meta.References.Select(r => entity.GetColumn(r.IdName)));
             return row.ToArray();
@@ -245,9 +250,11 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 entity.AuditFields = new AuditFields
                 {
                     CreateDate = (DateTime)row[2],
-                    CreateUser = (string)row[3],
-                    VersionDate = (DateTime)row[4],
-                    VersionUser = (string)row[5]
+                    CreateAuthor = (string)row[3],
+                    CreateAppName = (ApplicationNamesEnum)row[4],
+                    VersionDate = (DateTime)row[5],
+                    VersionAuthor = (string)row[6],
+                    VersionAppName = (ApplicationNamesEnum)row[7]
                 };
             entity.MarkLoaded();
             return entity;
@@ -255,12 +262,16 @@ namespace Vortal.CommonLibrary.Entities.Dal
 
         private static int Columns(Table table, bool getAuditFields)
         {
-            return table.Columns.Count - (getAuditFields ? 0 : AuditColumns.Length);
+            return table.Columns.Count - (getAuditFields ? 0 : AuditColumns);
         }
 
-        private static string CurrentUser()
+        /// <summary>The date, author and application of a change: those of the current business transaction.</summary>
+        private static object[] Audit()
         {
-            return BusinessTransaction.CurrentContext?.ResponsibleUser ?? CommonSettings.SystemUserCode;
+            BusinessTransaction transaction = BusinessTransaction.CurrentContext;
+            return transaction == null
+                ? new object[] { DateTime.UtcNow, CommonSettings.SystemUserCode, CommonSettings.ApplicationName }
+                : new object[] { transaction.ClientApplicationDateTime, transaction.ResponsibleUser, transaction.ClientApplicationName };
         }
 
         /// <summary>Logs a procedure run, with the rows and columns of each result set it returned.</summary>
