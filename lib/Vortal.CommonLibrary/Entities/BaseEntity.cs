@@ -255,6 +255,12 @@ namespace Vortal.CommonLibrary.Entities
                 IsDirty = true;
         }
 
+        /// <summary>The entity is to be written when persisted, whether or not a value changed.</summary>
+        internal void MarkDirty()
+        {
+            IsDirty = true;
+        }
+
         internal object GetColumn(string column)
         {
             EntityProperty property = MetaData[column];

@@ -4,7 +4,6 @@ using Vortal.CommonLibrary.Common;
 using Vortal.CommonLibrary.Serialization;
 using Vortal.CommonLibrary.SOA;
 using MDAUnitTests.Services.Contracts.Test;
-using Vortal.CommonLibrary.Events;
 using QuateZo.Tests;
 
 namespace AlneDex.Tests.ServiceLayer.Test

@@ -17,6 +17,10 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntitySimpleCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
+        public RootEntity RootEntitySimpleNullableComposition { get => GetReference<RootEntity>(); set => SetReference(value); }
+
+        public long? RootEntitySimpleNullableCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
+
         [Composition]
         public EntityList<GrandChildEntity> Children { get => GetList<GrandChildEntity>(); set => SetList(value); }
     }
@@ -51,6 +55,10 @@ namespace MDAUnitTests.Entities.Test
         public RootEntity RootEntityListComposition { get => GetReference<RootEntity>(); set => SetReference(value); }
 
         public long? RootEntityListCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
+
+        public RootEntity RootEntityListNullableComposition { get => GetReference<RootEntity>(); set => SetReference(value); }
+
+        public long? RootEntityListNullableCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
         [Composition]
         public EntityList<GrandChildListEntity> Children { get => GetList<GrandChildListEntity>(); set => SetList(value); }

@@ -19,7 +19,13 @@ namespace MDAUnitTests.Entities.Test
         public ChildEntity SimpleComposition { get => GetReference<ChildEntity>(); set => SetReference(value); }
 
         [Composition]
+        public ChildEntity SimpleNullableComposition { get => GetReference<ChildEntity>(); set => SetReference(value); }
+
+        [Composition]
         public EntityList<ChildEntityList> ListComposition => GetList<ChildEntityList>();
+
+        [Composition]
+        public EntityList<ChildEntityList> ListNullableComposition => GetList<ChildEntityList>();
 
         [Aggregation]
         public AggregatedEntity SimpleAggregation { get => GetReference<AggregatedEntity>(); set => SetReference(value); }
@@ -37,6 +43,11 @@ namespace MDAUnitTests.Entities.Test
         public AggregationIdList ListAggregationIds => GetIds(nameof(ListAggregation));
 
         public bool ListAggregationRemovedIdsFilled => ListAggregationIds.RemovedIds?.Count > 0;
+
+        [Aggregation]
+        public EntityList<AggregatedEntity> ListNullableAggregation => GetList<AggregatedEntity>();
+
+        public AggregationIdList ListNullableAggregationIds => GetIds(nameof(ListNullableAggregation));
     }
 
     /// <summary>A row of the JoinTest query: a grand child under the simple composition of a root.</summary>

@@ -1,0 +1,195 @@
+using System;
+using Vortal.CommonLibrary.SOA;
+
+namespace MDAUnitTests.Services.Contracts.Test
+{
+    // The data contracts of the TestService: for each entity, what a client sends to create it, what it
+    // sends to update it (with its id and version) and what the service answers (with its audit fields).
+
+    public class AggregatedEntityCreateDataContract
+    {
+        public string Name { get; set; }
+    }
+
+    public class AggregatedEntityUpdateDataContract : AggregatedEntityCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class AggregatedEntityDataContract : AggregatedEntityUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class GrandChildEntityCreateDataContract
+    {
+        public string Name { get; set; }
+    }
+
+    public class GrandChildEntityUpdateDataContract : GrandChildEntityCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class ChildEntityCreateDataContract
+    {
+        public string Name { get; set; }
+        public CompositionListDataContract<GrandChildEntityCreateDataContract, GrandChildEntityUpdateDataContract> Children { get; set; }
+    }
+
+    public class ChildEntityUpdateDataContract : ChildEntityCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class GrandChildListEntityCreateDataContract
+    {
+        public string Name { get; set; }
+    }
+
+    public class GrandChildListEntityUpdateDataContract : GrandChildListEntityCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class GrandChildListEntityDataContract : GrandChildListEntityUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class ChildEntityListCreateDataContract
+    {
+        public string Name { get; set; }
+        public CompositionListDataContract<GrandChildListEntityCreateDataContract, GrandChildListEntityUpdateDataContract> Children { get; set; }
+    }
+
+    public class ChildEntityListUpdateDataContract : ChildEntityListCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class ChildEntityListDataContract : ChildEntityListUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class RootEntityCreateDataContract
+    {
+        public string Name { get; set; }
+        public long SimpleAggregationId { get; set; }
+        public long? SimpleNullableAggregationId { get; set; }
+        public AggregationListDataContract ListAggregationIds { get; set; }
+        public AggregationListDataContract ListNullableAggregationIds { get; set; }
+        public ChildEntityUpdateDataContract SimpleComposition { get; set; }
+        public ChildEntityUpdateDataContract SimpleNullableComposition { get; set; }
+        public CompositionListDataContract<ChildEntityListCreateDataContract, ChildEntityListUpdateDataContract> ListComposition { get; set; }
+        public CompositionListDataContract<ChildEntityListCreateDataContract, ChildEntityListUpdateDataContract> ListNullableComposition { get; set; }
+    }
+
+    public class RootEntityUpdateDataContract : RootEntityCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class RootEntityDataContract : RootEntityUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class HouseCreateDataContract
+    {
+        public string Name { get; set; }
+        public int? NumberOfRooms { get; set; }
+        public bool? IsForSale { get; set; }
+        public DateTime? BuildDate { get; set; }
+        public string ViewDescription { get; set; }
+        public long? HusbandHousesId { get; set; }
+        public long? WifeHousesId { get; set; }
+    }
+
+    public class HouseUpdateDataContract : HouseCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class HouseDataContract : HouseUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class HusbandCreateDataContract
+    {
+        public string Name { get; set; }
+        public CompositionListDataContract<HouseCreateDataContract, HouseUpdateDataContract> Houses { get; set; }
+    }
+
+    public class HusbandUpdateDataContract : HusbandCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class HusbandDataContract : HusbandUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class WifeCreateDataContract
+    {
+        public string Name { get; set; }
+        public HouseUpdateDataContract Houses { get; set; }
+    }
+
+    public class WifeUpdateDataContract : WifeCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class WifeDataContract : WifeUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class SampleEntityCreateDataContract
+    {
+        public string Name { get; set; }
+    }
+
+    public class SampleEntityUpdateDataContract : SampleEntityCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class SampleEntityDataContract : SampleEntityUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public enum HousesForSaleOrderParamDataContract
+    {
+        IdAsc,
+        IdDesc,
+        NameAsc,
+        NameDesc,
+        NumberOfRoomsAsc,
+        NumberOfRoomsDesc
+    }
+
+    /// <summary>A row of the HousesForSale query.</summary>
+    public class HousesForSaleQueryResultSetDataContract
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public int? NumberOfRooms { get; set; }
+        public bool? IsForSale { get; set; }
+    }
+}
