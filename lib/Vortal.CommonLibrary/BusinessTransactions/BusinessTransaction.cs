@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using ExecutionContext = Vortal.CommonLibrary.Common.ExecutionContext;
 using System.Transactions;
@@ -25,6 +26,8 @@ namespace Vortal.CommonLibrary.BusinessTransactions
         private readonly ApplicationInfo _applicationInfo;
         private readonly TransactionScope _scope;
         private readonly BTLog _log;
+        private readonly Dictionary<string, object> _contextValues = new Dictionary<string, object>();
+        private string _persistencePrefix;
 
         public BusinessTransaction(string name, ApplicationInfo applicationInfo, SessionInfo sessionInfo, ProcessInfo processInfo)
             : this(name, applicationInfo, sessionInfo, processInfo, true)
@@ -98,6 +101,25 @@ namespace Vortal.CommonLibrary.BusinessTransactions
         public DateTime ClientApplicationDateTime
         {
             get { return _applicationInfo.ClientApplicationDateTime; }
+        }
+
+        /// <summary>The prefix of the tables that the data layer writes and reads in this transaction (its parent's unless set).</summary>
+        public string PersistencePrefix
+        {
+            get { return _persistencePrefix ?? ParentBusinessTransaction?.PersistencePrefix; }
+            set { _persistencePrefix = value; }
+        }
+
+        /// <summary>Sets a session value: reads of the entities segmented by an attribute of that name filter on it.</summary>
+        public void AddContextValue(string name, object value)
+        {
+            _contextValues[name] = value;
+        }
+
+        /// <summary>The session value of the name, set in this transaction or else in the one it is enlisted in.</summary>
+        internal object GetContextValue(string name)
+        {
+            return _contextValues.TryGetValue(name, out object value) ? value : ParentBusinessTransaction?.GetContextValue(name);
         }
 
         /// <summary>Runs the work; a failure is logged and goes on to the caller.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Vortal.CommonLibrary.Collections;
 
 namespace Vortal.CommonLibrary.Entities
 {
@@ -38,6 +39,12 @@ namespace Vortal.CommonLibrary.Entities
         {
             _owner = owner;
             _property = property;
+        }
+
+        /// <summary>The items as a plain list, as the model's reads are often kept.</summary>
+        public static implicit operator CustomList<T>(EntityList<T> list)
+        {
+            return list == null ? null : new CustomList<T>(list);
         }
 
         public int Count => _items.Count;

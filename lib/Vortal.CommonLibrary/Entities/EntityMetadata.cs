@@ -43,6 +43,36 @@ namespace Vortal.CommonLibrary.Entities
     {
     }
 
+    /// <summary>
+    /// Reads of the entity keep only the rows whose attribute holds the current business transaction's
+    /// context value of the attribute's name. While that value is null, a mandatory segmentation reads
+    /// no rows and an optional one does not filter.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public sealed class SegmentationAttribute : Attribute
+    {
+        public bool Mandatory { get; set; }
+    }
+
+    /// <summary>
+    /// A join clause that every read of the entity carries: only the rows that some row of the joined
+    /// entity class matches (its attribute holding the same value as the entity's) are read.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class InjectedJoinAttribute : Attribute
+    {
+        public InjectedJoinAttribute(Type entityType, string attribute, string joinedAttribute)
+        {
+            EntityType = entityType;
+            Attribute = attribute;
+            JoinedAttribute = joinedAttribute;
+        }
+
+        public Type EntityType { get; }
+        public string Attribute { get; }
+        public string JoinedAttribute { get; }
+    }
+
     public enum RelationKind
     {
         /// <summary>A value of the entity itself.</summary>
@@ -67,6 +97,7 @@ namespace Vortal.CommonLibrary.Entities
             EntityType = entityType;
             IsList = isList;
             Persisted = property.GetCustomAttribute<NonPersistedAttribute>() == null && !typeof(CustomList<string>).IsAssignableFrom(property.PropertyType);
+            Segmentation = property.GetCustomAttribute<SegmentationAttribute>();
         }
 
         public EntityMetadata Owner { get; }
@@ -76,6 +107,7 @@ namespace Vortal.CommonLibrary.Entities
         public Type EntityType { get; }
         public bool IsList { get; }
         public bool Persisted { get; }
+        public SegmentationAttribute Segmentation { get; }
 
         /// <summary>The column of a reference or parent: the property's name and "Id".</summary>
         public string IdName => Name + "Id";
@@ -116,6 +148,7 @@ namespace Vortal.CommonLibrary.Entities
             }
             Properties = properties.AsReadOnly();
             _byName = properties.ToDictionary(p => p.Name);
+            InjectedJoins = type.GetCustomAttributes<InjectedJoinAttribute>(true).ToList().AsReadOnly();
         }
 
         public Type Type { get; }
@@ -132,6 +165,12 @@ namespace Vortal.CommonLibrary.Entities
 
         /// <summary>The compositions and associations whose rows point back at the entity.</summary>
         public IEnumerable<EntityProperty> Children => Properties.Where(p => p.Kind == RelationKind.Composition || p.Kind == RelationKind.Association);
+
+        /// <summary>The attributes whose values segment the reads of the entity.</summary>
+        public IEnumerable<EntityProperty> Segmentations => Attributes.Where(p => p.Segmentation != null);
+
+        /// <summary>The join clauses that every read of the entity carries.</summary>
+        public IList<InjectedJoinAttribute> InjectedJoins { get; }
 
         public IEnumerable<EntityProperty> AggregationLists => Properties.Where(p => p.Kind == RelationKind.Aggregation && p.IsList);
 

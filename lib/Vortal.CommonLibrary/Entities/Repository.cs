@@ -55,10 +55,10 @@ namespace Vortal.CommonLibrary.Entities
             return Register(DataLayer.GetAll(EntityMetadata.For(typeof(T)), getAuditFields).Cast<T>(), ignoreCache);
         }
 
-        /// <summary>Persists every entity of the list, in one transaction scope.</summary>
+        /// <summary>Persists every entity of the list with its compositions, in one transaction scope, as one procedure for each class of rows written.</summary>
         public void Save(EntityList<T> entities)
         {
-            DataLayer.Save(entities.Cast<BaseEntity>().ToList());
+            DataLayer.Save(entities.Cast<BaseEntity>());
         }
 
         public void Delete(T entity)
@@ -87,6 +87,12 @@ namespace Vortal.CommonLibrary.Entities
         protected void Execute(string name, Func<IEnumerable<T>, IEnumerable<T>> select, Action<T> change)
         {
             DataLayer.Execute(EntityMetadata.For(typeof(T)), name, rows => select(rows.Cast<T>()), entity => change((T)entity));
+        }
+
+        /// <summary>The entities of another class as the model's queries join them: those that reads of that class see, unlogged.</summary>
+        protected static IEnumerable<TJoined> Rows<TJoined>() where TJoined : BaseEntity
+        {
+            return DataLayer.Read(EntityMetadata.For(typeof(TJoined)), false).Cast<TJoined>();
         }
 
         private static EntityList<T> Register(IEnumerable<T> entities, bool ignoreCache)

@@ -17,6 +17,10 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntitySimpleCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
+        public RootEntityWithSingleComposition RootEntityWithSingleCompositionSimpleComposition { get => GetReference<RootEntityWithSingleComposition>(); set => SetReference(value); }
+
+        public long? RootEntityWithSingleCompositionSimpleCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
+
         [Composition]
         public EntityList<GrandChildEntity> Children { get => GetList<GrandChildEntity>(); set => SetList(value); }
     }

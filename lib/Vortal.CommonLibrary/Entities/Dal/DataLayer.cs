@@ -12,16 +12,19 @@ namespace Vortal.CommonLibrary.Entities.Dal
 {
     /// <summary>
     /// Maps entities to the rows of their tables, does each operation as the generated procedure that did
-    /// that work, and logs each one in a StoredProcedureLog with the result sets it really returned.
+    /// that work, and logs each one in a StoredProcedureLog with the result sets it really returned. The
+    /// current business transaction chooses the tables (its persistence prefix before the entity's table)
+    /// and the segment that reads see (its context values).
     /// </summary>
     public static class DataLayer
     {
         private static readonly string[] AuditColumns = { "CreateDate", "CreateUser", "VersionDate", "VersionUser" };
 
-        /// <summary>The table of an entity class, created from its metadata (with those it references) the first time.</summary>
+        /// <summary>The table of an entity class under the current prefix, created from its metadata (with those it references) the first time.</summary>
         public static Table TableFor(EntityMetadata meta)
         {
-            string name = meta.Name;
+            string prefix = Prefix;
+            string name = prefix + meta.Name;
             if (Database.Exists(name))
                 return Database.GetTable(name);
             var columns = new List<Column>
@@ -34,15 +37,15 @@ namespace Vortal.CommonLibrary.Entities.Dal
             };
             columns.AddRange(meta.Attributes.Select(a => new Column(a.Name, a.Property.PropertyType,
                 !a.Property.PropertyType.IsValueType || Nullable.GetUnderlyingType(a.Property.PropertyType) != null)));
-            columns.AddRange(meta.References.Select(r => new Column(r.IdName, typeof(long), r.Nullable, r.EntityType.IsInterface ? null : EntityMetadata.For(r.EntityType).Name)));
+            columns.AddRange(meta.References.Select(r => new Column(r.IdName, typeof(long), r.Nullable, r.EntityType.IsInterface ? null : prefix + EntityMetadata.For(r.EntityType).Name)));
             Table table = Database.CreateTable(name, columns);
             foreach (EntityProperty reference in meta.References.Where(r => !r.EntityType.IsInterface))
                 TableFor(EntityMetadata.For(reference.EntityType));
             foreach (EntityProperty list in meta.AggregationLists)
-                Database.CreateTable(list.LinkTable, new[]
+                Database.CreateTable(prefix + list.LinkTable, new[]
                 {
                     new Column("OwnerId", typeof(long), false, name),
-                    new Column("TargetId", typeof(long), false, EntityMetadata.For(list.EntityType).Name)
+                    new Column("TargetId", typeof(long), false, prefix + EntityMetadata.For(list.EntityType).Name)
                 });
             return table;
         }
@@ -51,17 +54,17 @@ namespace Vortal.CommonLibrary.Entities.Dal
         {
             using (TransactionScope scope = BaseEntity.CreateTransactionScope())
             {
-                Save(entity, true);
+                Save(new[] { entity }, true, false);
                 scope.Complete();
             }
         }
 
-        internal static void Save(IList<BaseEntity> entities)
+        /// <summary>Saves a list of entities, with their compositions, as one procedure for each class of rows written.</summary>
+        internal static void Save(IEnumerable<BaseEntity> entities)
         {
             using (TransactionScope scope = BaseEntity.CreateTransactionScope())
             {
-                foreach (BaseEntity entity in entities)
-                    Save(entity, true);
+                Save(entities.ToList(), true, true);
                 scope.Complete();
             }
         }
@@ -79,24 +82,31 @@ namespace Vortal.CommonLibrary.Entities.Dal
         {
             Table table = TableFor(meta);
             object[] row = table.Get(id);
+            if (row != null)
+                row = Visible(meta, table, new[] { row }).FirstOrDefault();
             Log(meta.Name + "GetById", row == null ? 0 : 1, Columns(table, getAuditFields));
             return row == null ? null : Materialize(meta, table, row, getAuditFields);
         }
 
         internal static IList<BaseEntity> GetAll(EntityMetadata meta, bool getAuditFields)
         {
-            Table table = TableFor(meta);
-            List<BaseEntity> entities = table.Rows().Select(row => Materialize(meta, table, row, getAuditFields)).ToList();
-            Log(meta.Name + "GetAll", entities.Count, Columns(table, getAuditFields));
+            List<BaseEntity> entities = Read(meta, getAuditFields);
+            Log(meta.Name + "GetAll", entities.Count, Columns(TableFor(meta), getAuditFields));
             return entities;
+        }
+
+        /// <summary>The entities of a class that reads see (in the segment, matched by the injected joins), read as a procedure's join reads them: unlogged.</summary>
+        internal static List<BaseEntity> Read(EntityMetadata meta, bool getAuditFields)
+        {
+            Table table = TableFor(meta);
+            return Visible(meta, table, table.Rows()).Select(row => Materialize(meta, table, row, getAuditFields)).ToList();
         }
 
         /// <summary>Runs one of the model's queries over the entities of a class, logged as its procedure.</summary>
         internal static List<TResult> Query<TResult>(EntityMetadata meta, string name, Func<IEnumerable<BaseEntity>, IEnumerable<TResult>> query)
         {
-            Table table = TableFor(meta);
-            List<TResult> results = query(table.Rows().Select(row => Materialize(meta, table, row, false))).ToList();
-            Log(meta.Name + name, results.Count, typeof(BaseEntity).IsAssignableFrom(typeof(TResult)) ? Columns(table, false) : typeof(TResult).GetProperties().Length);
+            List<TResult> results = query(Read(meta, false)).ToList();
+            Log(meta.Name + name, results.Count, typeof(BaseEntity).IsAssignableFrom(typeof(TResult)) ? Columns(TableFor(meta), false) : typeof(TResult).GetProperties().Length);
             return results;
         }
 
@@ -105,7 +115,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
         {
             Table table = TableFor(meta);
             DateTime now = DateTime.UtcNow;
-            foreach (BaseEntity entity in select(table.Rows().Select(row => Materialize(meta, table, row, false))).ToList())
+            foreach (BaseEntity entity in select(Read(meta, false)).ToList())
             {
                 change(entity);
                 object[] old = table.Get(entity.Id);
@@ -120,8 +130,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
             EntityMetadata meta = EntityMetadata.For(property.EntityType);
             if (property.Kind == RelationKind.Aggregation)
             {
-                TableFor(property.Owner);
-                Table links = Database.GetTable(property.LinkTable);
+                Table links = LinkTableFor(property);
                 List<object[]> rows = links.Where("OwnerId", owner.Id).ToList();
                 Log(property.LinkTable + "GetByOwnerId", rows.Count, 1);
                 Repository repository = Repository.For(property.EntityType);
@@ -129,40 +138,76 @@ namespace Vortal.CommonLibrary.Entities.Dal
             }
             Table table = TableFor(meta);
             string column = property.BackReference + "Id";
-            List<BaseEntity> children = table.Where(column, owner.Id).Select(row => Materialize(meta, table, row, false)).ToList();
+            List<BaseEntity> children = Visible(meta, table, table.Where(column, owner.Id)).Select(row => Materialize(meta, table, row, false)).ToList();
             Log(meta.Name + "GetBy" + column, children.Count, Columns(table, false));
             foreach (BaseEntity child in children)
                 child.AttachOwner(property.BackReference, owner);
             return children;
         }
 
-        private static void Save(BaseEntity entity, bool isRoot)
+        /// <summary>
+        /// Writes the entities that are new or changed, then their compositions, then their aggregation links.
+        /// A list save writes the rows of each class as one procedure whose result sets answer the new ids
+        /// (one column) and the new versions (Id, VersionNumber, VersionDate); otherwise each row is a
+        /// procedure of its own.
+        /// </summary>
+        private static void Save(IList<BaseEntity> entities, bool isRoot, bool asList)
         {
-            if (entity.IsDeleted)
-                return;
-            EntityMetadata meta = entity.MetaData;
-            Table table = TableFor(meta);
-            DateTime now = DateTime.UtcNow;
-            string user = CurrentUser();
-            if (entity.IsNew)
+            foreach (IGrouping<EntityMetadata, BaseEntity> group in entities.Where(entity => !entity.IsDeleted).GroupBy(entity => entity.MetaData).ToList())
             {
-                entity.Id = table.Insert(Row(entity, meta, 1, now, user, now, user));
-                entity.VersionNumber = 1;
-                Log(meta.Name + "Insert", 1, 1);
-                BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Insert, 0, isRoot);
-                entity.AuditFields = null;
+                EntityMetadata meta = group.Key;
+                Table table = TableFor(meta);
+                DateTime now = DateTime.UtcNow;
+                string user = CurrentUser();
+                int inserted = 0, updated = 0;
+                foreach (BaseEntity entity in group)
+                {
+                    if (entity.IsNew)
+                    {
+                        entity.Id = table.Insert(Row(entity, meta, 1, now, user, now, user));
+                        entity.VersionNumber = 1;
+                        inserted++;
+                        if (!asList)
+                            Log(meta.Name + "Insert", 1, 1);
+                        BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Insert, 0, isRoot);
+                        entity.AuditFields = null;
+                    }
+                    else if (entity.IsDirty)
+                    {
+                        object[] old = table.Get(entity.Id);
+                        int version = entity.VersionNumber;
+                        if (old != null)
+                            table.Update(entity.Id, Row(entity, meta, version + 1, (DateTime)old[2], (string)old[3], now, user));
+                        entity.VersionNumber = version + 1;
+                        updated++;
+                        if (!asList)
+                            Log(meta.Name + "Update", 1, 1);
+                        BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Modify, version, isRoot);
+                        entity.AuditFields = null;
+                    }
+                }
+                if (asList && inserted + updated > 0)
+                {
+                    var resultSets = new List<int>();
+                    if (inserted > 0)
+                        resultSets.AddRange(new[] { inserted, 1 });
+                    if (updated > 0)
+                        resultSets.AddRange(new[] { updated, 3 });
+                    Log(meta.Name + "SaveList", resultSets.ToArray());
+                }
+                Save(group.SelectMany(entity => Compositions(entity, meta)).ToList(), false, asList);
+                foreach (BaseEntity entity in group)
+                {
+                    SaveLinks(entity, meta);
+                    entity.MarkOld();
+                }
             }
-            else if (entity.IsDirty)
-            {
-                object[] old = table.Get(entity.Id);
-                int version = entity.VersionNumber;
-                if (old != null)
-                    table.Update(entity.Id, Row(entity, meta, version + 1, (DateTime)old[2], (string)old[3], now, user));
-                entity.VersionNumber = version + 1;
-                Log(meta.Name + "Update", 1, 1);
-                BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Modify, version, isRoot);
-                entity.AuditFields = null;
-            }
+        }
+
+        /// <summary>Deletes the children that an entity's compositions no longer hold, and answers those they hold.</summary>
+        private static IEnumerable<BaseEntity> Compositions(BaseEntity entity, EntityMetadata meta)
+        {
+            var children = new List<BaseEntity>();
             foreach (EntityProperty property in meta.Children.Where(p => p.Kind == RelationKind.Composition))
             {
                 if (property.IsList)
@@ -173,8 +218,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
                     foreach (long removed in list.RemovedIds)
                         foreach (BaseEntity child in Children(property, entity).Where(child => child.Id == removed))
                             Delete(child, false);
-                    foreach (BaseEntity child in list)
-                        Save(child, false);
+                    children.AddRange(list.Cast<BaseEntity>());
                 }
                 else
                 {
@@ -182,15 +226,20 @@ namespace Vortal.CommonLibrary.Entities.Dal
                         Delete(orphan, false);
                     BaseEntity child = entity.LoadedReference(property.Name);
                     if (child != null)
-                        Save(child, false);
+                        children.Add(child);
                 }
             }
+            return children;
+        }
+
+        private static void SaveLinks(BaseEntity entity, EntityMetadata meta)
+        {
             foreach (EntityProperty property in meta.AggregationLists)
             {
                 IRelationList list = entity.LoadedList(property.Name);
                 if (list == null)
                     continue;
-                Table links = Database.GetTable(property.LinkTable);
+                Table links = LinkTableFor(property);
                 List<long> removedIds = list.RemovedIds;
                 foreach (object[] link in links.Where("OwnerId", entity.Id).Where(link => removedIds.Contains((long)link[2])).ToList())
                     links.Delete((long)link[0]);
@@ -199,7 +248,6 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 if (removedIds.Count > 0 || list.AddedIds.Count > 0)
                     Log(property.LinkTable + "Save", list.AddedIds.Count, 1);
             }
-            entity.MarkOld();
         }
 
         private static void Delete(BaseEntity entity, bool isRoot)
@@ -213,7 +261,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
                     Delete(child, false);
             foreach (EntityProperty property in meta.AggregationLists)
             {
-                Table links = Database.GetTable(property.LinkTable);
+                Table links = LinkTableFor(property);
                 foreach (object[] link in links.Where("OwnerId", entity.Id).ToList())
                     links.Delete((long)link[0]);
             }
@@ -223,6 +271,46 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Delete, entity.VersionNumber, isRoot);
             entity.IsDeleted = true;
         }
+
+        /// <summary>
+        /// The rows that reads of an entity class see: those whose segmentation attributes hold the current
+        /// business transaction's context values, and that each join injected into the class matches.
+        /// </summary>
+        private static IEnumerable<object[]> Visible(EntityMetadata meta, Table table, IEnumerable<object[]> rows)
+        {
+            BusinessTransaction context = BusinessTransaction.CurrentContext;
+            foreach (EntityProperty attribute in meta.Segmentations)
+            {
+                object value = context?.GetContextValue(attribute.Name);
+                if (value == null)
+                {
+                    if (attribute.Segmentation.Mandatory)
+                        return Enumerable.Empty<object[]>();
+                    continue;
+                }
+                int ordinal = table.Ordinal(attribute.Name);
+                rows = rows.Where(row => Equals(row[ordinal], value));
+            }
+            foreach (InjectedJoinAttribute join in meta.InjectedJoins)
+            {
+                EntityMetadata joined = EntityMetadata.For(join.EntityType);
+                Table joinedTable = TableFor(joined);
+                int joinedOrdinal = joinedTable.Ordinal(join.JoinedAttribute);
+                var values = new HashSet<object>(Visible(joined, joinedTable, joinedTable.Rows()).Select(row => row[joinedOrdinal]).Where(value => value != null));
+                int ordinal = table.Ordinal(join.Attribute);
+                rows = rows.Where(row => row[ordinal] != null && values.Contains(row[ordinal]));
+            }
+            return rows;
+        }
+
+        /// <summary>The table, under the current prefix, that links the owners of an aggregation list to its entities.</summary>
+        private static Table LinkTableFor(EntityProperty list)
+        {
+            TableFor(list.Owner);
+            return Database.GetTable(Prefix + list.LinkTable);
+        }
+
+        private static string Prefix => BusinessTransaction.CurrentContext?.PersistencePrefix;
 
         private static object[] Row(BaseEntity entity, EntityMetadata meta, int version, DateTime created, string createdBy, DateTime changed, string changedBy)
         {

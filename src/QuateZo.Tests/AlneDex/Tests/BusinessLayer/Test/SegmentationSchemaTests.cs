@@ -6,10 +6,7 @@ using System.Linq;
 
 using Vortal.CommonLibrary.Collections;
 using Vortal.CommonLibrary.Common;
-using Vortal.CommonLibrary.Common.Exceptions;
 using Vortal.CommonLibrary.Entities;
-using Vortal.CommonLibrary.Services.Request;
-using Vortal.CommonLibrary.Common.RegularExpressions;
 using Vortal.CommonLibrary.BusinessTransactions;
 using MDAUnitTests.Entities;
 using NUnit.Framework;
