@@ -7,7 +7,7 @@ namespace MDAUnitTests.Entities.Test
     {
     }
 
-    [BaseEntityMetaData(1040)]
+    [BaseEntityMetaData(1050)]
     public abstract class SampleEntityGenerated : BaseEntity
     {
         public static readonly SampleEntityRepository Repository = new SampleEntityRepository();
