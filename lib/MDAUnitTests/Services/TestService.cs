@@ -31,6 +31,12 @@ namespace MDAUnitTests.Services
         public CUDSampleEntityResponseMessage CUDSampleEntity(CUDSampleEntityRequestMessage request) =>
             Run(request, () => Cud<SampleEntity, SampleEntityDataContract, CUDSampleEntityResponseMessage>(request));
 
+        public CUDNonPersistedAttributesEntityResponseMessage CUDNonPersistedAttributesEntity(CUDNonPersistedAttributesEntityRequestMessage request) =>
+            Run(request, () => Cud<NonPersistedAttributesEntity, NonPersistedAttributesEntityDataContract, CUDNonPersistedAttributesEntityResponseMessage>(request));
+
+        public NonPersistedAttributesEntityGetByIdResponseMessage NonPersistedAttributesEntityGetById(NonPersistedAttributesEntityGetByIdRequestMessage request) =>
+            Run(request, () => new NonPersistedAttributesEntityGetByIdResponseMessage { QueryResult = DataContractMapper.ToDataContract<NonPersistedAttributesEntityDataContract>(NonPersistedAttributesEntity.Repository.GetById(request.Id, request.GetAuditFields)) });
+
         public RootEntityGetAllResponseMessage RootEntityGetAll(RootEntityGetAllRequestMessage request) =>
             Run(request, () => new RootEntityGetAllResponseMessage { QueryResult = List<RootEntity, RootEntityDataContract>(RootEntity.Repository.GetAll(request.GetAuditFields)) });
 

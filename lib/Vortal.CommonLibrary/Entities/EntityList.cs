@@ -9,6 +9,8 @@ namespace Vortal.CommonLibrary.Entities
     /// <summary>What an entity list of a relationship reports to the entity that owns it.</summary>
     internal interface IRelationList : IEnumerable
     {
+        void Add(BaseEntity item);
+        bool Remove(BaseEntity item);
         void Load(IEnumerable<BaseEntity> items);
         void MarkPersisted();
         List<long> RemovedIds { get; }
@@ -114,6 +116,16 @@ namespace Vortal.CommonLibrary.Entities
         public new bool Contains(T item)
         {
             return IndexOf(item) >= 0;
+        }
+
+        void IRelationList.Add(BaseEntity item)
+        {
+            Add((T)(object)item);
+        }
+
+        bool IRelationList.Remove(BaseEntity item)
+        {
+            return Remove((T)(object)item);
         }
 
         void IRelationList.Load(IEnumerable<BaseEntity> items)

@@ -46,7 +46,7 @@ namespace Vortal.CommonLibrary.SOA
                     target.SetValue(contract, ToCompositionList(items, target.PropertyType));
                 else if (value is IEnumerable && target.PropertyType.IsGenericType && target.PropertyType.GetGenericTypeDefinition() == typeof(CustomListDataContract<>))
                     target.SetValue(contract, ToList((IEnumerable)value, target.PropertyType));
-                else if (value != null && target.PropertyType.IsInstanceOfType(value))
+                else if (value != null && (target.PropertyType.IsInstanceOfType(value) || Nullable.GetUnderlyingType(target.PropertyType) == value.GetType()))
                     target.SetValue(contract, value);
             }
             return contract;
@@ -75,7 +75,7 @@ namespace Vortal.CommonLibrary.SOA
                 else if (property != null && property.Kind == RelationKind.Composition && property.IsList)
                 {
                     if (value != null)
-                        ApplyList((ICompositionListDataContract)value, (IList)target.GetValue(entity), property.EntityType);
+                        ApplyList((ICompositionListDataContract)value, (IRelationList)target.GetValue(entity), property.EntityType);
                 }
                 else if (property != null && property.Kind == RelationKind.Composition)
                 {
@@ -95,7 +95,7 @@ namespace Vortal.CommonLibrary.SOA
             entity.MarkDirty();
         }
 
-        private static void ApplyList(ICompositionListDataContract contract, IList list, Type entityType)
+        private static void ApplyList(ICompositionListDataContract contract, IRelationList list, Type entityType)
         {
             List<BaseEntity> items = list.Cast<BaseEntity>().ToList();
             foreach (long id in contract.DeletedIds)

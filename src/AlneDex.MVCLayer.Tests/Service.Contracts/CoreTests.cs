@@ -7,12 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using Vortal.CommonLibrary.Collections;
-using Vortal.CommonLibrary.Data;
-using Vortal.CommonLibrary.Infrastructure;
-using Vortal.CommonLibrary.Infrastructure.MDA;
-using Vortal.CommonLibrary.IoC;
 using Vortal.CommonLibrary.SOA;
-using Vortal.CommonLibrary.SOA.Services;
 
 namespace AlneDex.Tests.MVCLayer.Test {
 

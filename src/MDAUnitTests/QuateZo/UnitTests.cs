@@ -12,7 +12,6 @@ using Vortal.CommonLibrary.MvcLib;
 using Vortal.CommonLibrary.MvcLib.Models;
 using Vortal.CommonLibrary.MvcLib.TreeModel;
 using Vortal.CommonLibrary.SOA;
-using GeneratedTest = MDAUnitTests.Services.Contracts.Test.Generated;
 using Tasks = System.Threading.Tasks;
 
 namespace AlneDex.Tests.MVCLayer.Test

@@ -6,7 +6,6 @@ using NUnit.Framework;
 using Vortal.CommonLibrary.Collections;
 using Vortal.CommonLibrary.MvcLib.TreeModel;
 using Vortal.CommonLibrary.SOA;
-using MDAUnitTests.Services.Contracts.Test.Generated;
 using MDAUnitTests.Mvc.Test.Models;
 
 using HouseModel = MDAUnitTests.Mvc.Test.Models.HouseModel;

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using System.Transactions;
-using QuateZo.Services;
-using QuateZo.Tests.ApplicationKernelTests;
 using MDAUnitTests.Entities.Test;
 using MDAUnitTests.Services.Contracts.Test;
-using MDAUnitTests.Utils.TestCases;
 using NUnit.Framework;
 using Vortal.CommonLibrary.BusinessTransactions;
 using Vortal.CommonLibrary.Collections;

@@ -1,5 +1,4 @@
 using System.Web;
-using Vortal.CommonLibrary.Common.Diagnostics;
 using Vortal.CommonLibrary.MvcLib.Controllers;
 using Vortal.CommonLibrary.MvcLib.Models;
 using NUnit.Framework;

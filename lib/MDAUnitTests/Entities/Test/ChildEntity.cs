@@ -21,6 +21,10 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntitySimpleNullableCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
+        public RootEntity RootEntityListNullableComposition { get => GetReference<RootEntity>(); set => SetReference(value); }
+
+        public long? RootEntityListNullableCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
+
         public RootEntityWithSingleComposition RootEntityWithSingleCompositionSimpleComposition { get => GetReference<RootEntityWithSingleComposition>(); set => SetReference(value); }
 
         public long? RootEntityWithSingleCompositionSimpleCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
@@ -60,9 +64,6 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntityListCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
-        public RootEntity RootEntityListNullableComposition { get => GetReference<RootEntity>(); set => SetReference(value); }
-
-        public long? RootEntityListNullableCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
         [Composition]
         public EntityList<GrandChildListEntity> Children { get => GetList<GrandChildListEntity>(); set => SetList(value); }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Vortal.CommonLibrary.Collections;
 using Vortal.CommonLibrary.Entities;
 
 namespace MDAUnitTests.Entities.Test

@@ -25,7 +25,7 @@ namespace MDAUnitTests.Entities.Test
         public EntityList<ChildEntityList> ListComposition => GetList<ChildEntityList>();
 
         [Composition]
-        public EntityList<ChildEntityList> ListNullableComposition => GetList<ChildEntityList>();
+        public EntityList<ChildEntity> ListNullableComposition => GetList<ChildEntity>();
 
         [Aggregation]
         public AggregatedEntity SimpleAggregation { get => GetReference<AggregatedEntity>(); set => SetReference(value); }

@@ -11,6 +11,8 @@ namespace MDAUnitTests.Services.Contracts
         CUDHusbandResponseMessage CUDHusband(CUDHusbandRequestMessage request);
         CUDWifeResponseMessage CUDWife(CUDWifeRequestMessage request);
         CUDSampleEntityResponseMessage CUDSampleEntity(CUDSampleEntityRequestMessage request);
+        CUDNonPersistedAttributesEntityResponseMessage CUDNonPersistedAttributesEntity(CUDNonPersistedAttributesEntityRequestMessage request);
+        NonPersistedAttributesEntityGetByIdResponseMessage NonPersistedAttributesEntityGetById(NonPersistedAttributesEntityGetByIdRequestMessage request);
         RootEntityGetAllResponseMessage RootEntityGetAll(RootEntityGetAllRequestMessage request);
         RootEntityGetByIdResponseMessage RootEntityGetById(RootEntityGetByIdRequestMessage request);
         ChildEntityListGetAllResponseMessage ChildEntityListGetAll(ChildEntityListGetAllRequestMessage request);

@@ -8,7 +8,6 @@ using Vortal.CommonLibrary.MvcLib.TreeModel;
 using Vortal.CommonLibrary.MvcLib.Models;
 using Vortal.CommonLibrary.MvcLib;
 using Moq;
-using MDAUnitTests.Entities.Generated;
 using Vortal.CommonLibrary.Collections;
 using QuateZo.Tests;
 

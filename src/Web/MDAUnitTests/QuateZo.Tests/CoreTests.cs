@@ -1,5 +1,4 @@
 using MDAUnitTests.Entities;
-using MDAUnitTests.Mvc.Models;
 using MDAUnitTests.Mvc.Test.Models;
 using MDAUnitTests.Mvc.Test.Models.Generated;
 using MDAUnitTests.Services.Contracts.Test;
@@ -8,8 +7,6 @@ using NUnit.Framework;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Vortal.CommonLibrary.Transfer;
-using Vortal.CommonLibrary.UnitOfWork.Unity;
 
 namespace AlneDex.Tests.MVCLayer.Test
 {
@@ -143,7 +140,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 Assert.IsNull(aggregationRoot.ListAggregationIds.Value,
                 "After being set to null the collection of aggregations must be empty.");
 
-                CUDRootEntityRequestMessage request = new CUDRootEntityRequestMessage(this.MDARequestMessageInfo());
+                CUDRootEntityRequestMessage request = new CUDRootEntityRequestMessage(MDARequestMessageInfo());
                 request.EntitiesToDelete = new Vortal.CommonLibrary.SOA.CustomListDataContract<long>()
                 {
                     Items = new Vortal.CommonLibrary.Collections.CustomList<long>()

@@ -1,4 +1,5 @@
 using System;
+using Vortal.CommonLibrary.Collections;
 using Vortal.CommonLibrary.SOA;
 
 namespace MDAUnitTests.Services.Contracts.Test
@@ -36,6 +37,9 @@ namespace MDAUnitTests.Services.Contracts.Test
     public class ChildEntityCreateDataContract
     {
         public string Name { get; set; }
+        public long? RootEntitySimpleCompositionId { get; set; }
+        public long? RootEntitySimpleNullableCompositionId { get; set; }
+        public long? RootEntityListNullableCompositionId { get; set; }
         public CompositionListDataContract<GrandChildEntityCreateDataContract, GrandChildEntityUpdateDataContract> Children { get; set; }
     }
 
@@ -64,6 +68,7 @@ namespace MDAUnitTests.Services.Contracts.Test
     public class ChildEntityListCreateDataContract
     {
         public string Name { get; set; }
+        public long? RootEntityListCompositionId { get; set; }
         public CompositionListDataContract<GrandChildListEntityCreateDataContract, GrandChildListEntityUpdateDataContract> Children { get; set; }
     }
 
@@ -88,7 +93,7 @@ namespace MDAUnitTests.Services.Contracts.Test
         public ChildEntityUpdateDataContract SimpleComposition { get; set; }
         public ChildEntityUpdateDataContract SimpleNullableComposition { get; set; }
         public CompositionListDataContract<ChildEntityListCreateDataContract, ChildEntityListUpdateDataContract> ListComposition { get; set; }
-        public CompositionListDataContract<ChildEntityListCreateDataContract, ChildEntityListUpdateDataContract> ListNullableComposition { get; set; }
+        public CompositionListDataContract<ChildEntityCreateDataContract, ChildEntityUpdateDataContract> ListNullableComposition { get; set; }
     }
 
     public class RootEntityUpdateDataContract : RootEntityCreateDataContract
@@ -170,6 +175,24 @@ namespace MDAUnitTests.Services.Contracts.Test
     }
 
     public class SampleEntityDataContract : SampleEntityUpdateDataContract
+    {
+        public AuditFieldsDataContract AuditFields { get; set; }
+    }
+
+    public class NonPersistedAttributesEntityCreateDataContract
+    {
+        public string Name { get; set; }
+        public string NonPersistedTextAtt { get; set; }
+        public CustomList<string> TextListAtt { get; set; }
+    }
+
+    public class NonPersistedAttributesEntityUpdateDataContract : NonPersistedAttributesEntityCreateDataContract
+    {
+        public long Id { get; set; }
+        public int VersionNumber { get; set; }
+    }
+
+    public class NonPersistedAttributesEntityDataContract : NonPersistedAttributesEntityUpdateDataContract
     {
         public AuditFieldsDataContract AuditFields { get; set; }
     }

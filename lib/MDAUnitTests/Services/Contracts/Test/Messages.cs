@@ -1,5 +1,5 @@
 using Vortal.CommonLibrary.BusinessTransactions;
-using Vortal.CommonLibrary.Entities;
+using Vortal.CommonLibrary.Collections;
 using Vortal.CommonLibrary.SOA;
 
 namespace MDAUnitTests.Services.Contracts.Test
@@ -47,6 +47,20 @@ namespace MDAUnitTests.Services.Contracts.Test
     }
 
     public class CUDSampleEntityResponseMessage : CUDResponseMessage<SampleEntityDataContract> { }
+
+    public class CUDNonPersistedAttributesEntityRequestMessage : CUDRequestMessage<NonPersistedAttributesEntityCreateDataContract, NonPersistedAttributesEntityUpdateDataContract>
+    {
+        public CUDNonPersistedAttributesEntityRequestMessage(RequestMessageInfo info) : base(info) { }
+    }
+
+    public class CUDNonPersistedAttributesEntityResponseMessage : CUDResponseMessage<NonPersistedAttributesEntityDataContract> { }
+
+    public class NonPersistedAttributesEntityGetByIdRequestMessage : GetByIdRequestMessage
+    {
+        public NonPersistedAttributesEntityGetByIdRequestMessage(RequestMessageInfo info) : base(info) { }
+    }
+
+    public class NonPersistedAttributesEntityGetByIdResponseMessage : QueryResponseMessage<NonPersistedAttributesEntityDataContract> { }
 
     public class RootEntityGetAllRequestMessage : GetAllRequestMessage
     {

@@ -14,6 +14,8 @@ namespace MDAUnitTests.Services.Contracts.Test
         public CUDHusbandResponseMessage CUDHusband(CUDHusbandRequestMessage request) => Call(request, s => s.CUDHusband(request));
         public CUDWifeResponseMessage CUDWife(CUDWifeRequestMessage request) => Call(request, s => s.CUDWife(request));
         public CUDSampleEntityResponseMessage CUDSampleEntity(CUDSampleEntityRequestMessage request) => Call(request, s => s.CUDSampleEntity(request));
+        public CUDNonPersistedAttributesEntityResponseMessage CUDNonPersistedAttributesEntity(CUDNonPersistedAttributesEntityRequestMessage request) => Call(request, s => s.CUDNonPersistedAttributesEntity(request));
+        public NonPersistedAttributesEntityGetByIdResponseMessage NonPersistedAttributesEntityGetById(NonPersistedAttributesEntityGetByIdRequestMessage request) => Call(request, s => s.NonPersistedAttributesEntityGetById(request));
         public RootEntityGetAllResponseMessage RootEntityGetAll(RootEntityGetAllRequestMessage request) => Call(request, s => s.RootEntityGetAll(request));
         public RootEntityGetByIdResponseMessage RootEntityGetById(RootEntityGetByIdRequestMessage request) => Call(request, s => s.RootEntityGetById(request));
         public ChildEntityListGetAllResponseMessage ChildEntityListGetAll(ChildEntityListGetAllRequestMessage request) => Call(request, s => s.ChildEntityListGetAll(request));

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Vortal.CommonLibrary.Entities
+namespace Vortal.CommonLibrary.Collections
 {
     /// <summary>A list of entity ids handed to a procedure as one table-valued parameter.</summary>
     public class EntityIdListDataRecord
