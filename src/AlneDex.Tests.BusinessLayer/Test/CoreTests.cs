@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
-using System.Web;
 using MDAUnitTests.Entities.Test;
 using MDAUnitTests.Services;
 using QuateZo.Tests;
