@@ -1,11 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Transactions;
+using System.Xml;
 using Vortal.CommonLibrary.BusinessTransactions;
 using Vortal.CommonLibrary.Entities.Dal;
+using Vortal.CommonLibrary.Serialization;
 
 namespace Vortal.CommonLibrary.Entities
 {
@@ -20,8 +24,8 @@ namespace Vortal.CommonLibrary.Entities
 
     /// <summary>
     /// The base of every entity (NIE). It keeps the values and relationships that the generated classes
-    /// declare, tracks what changed since the entity was read or persisted, loads relationships lazily
-    /// and compares entities by content.
+    /// declare, tracks what changed since the entity was read or persisted, loads relationships lazily,
+    /// compares entities by content and writes itself to XML and to a binary stream.
     /// </summary>
     public abstract class BaseEntity
     {
@@ -85,6 +89,69 @@ namespace Vortal.CommonLibrary.Entities
         {
             return Repository.For(GetType());
         }
+
+        /// <summary>Whether this version can be merged into another version of the same entity: no value that both hold differs.</summary>
+        public virtual bool AutoMergeIsPossible(BaseEntity entityToMergeTo)
+        {
+            return entityToMergeTo != null && entityToMergeTo.GetType() == GetType() && entityToMergeTo.Id == Id
+                && MetaData.Attributes.All(a => a.Property.GetValue(this) == null || a.Property.GetValue(entityToMergeTo) == null
+                    || SameValue(a.Property.GetValue(this), a.Property.GetValue(entityToMergeTo)));
+        }
+
+        /// <summary>Writes into another version of the same entity the values and references that this one holds.</summary>
+        public virtual void MergeVersions(BaseEntity entityToMergeTo)
+        {
+            foreach (EntityProperty attribute in MetaData.Attributes.Where(a => a.Property.GetValue(this) != null))
+                attribute.Property.SetValue(entityToMergeTo, attribute.Property.GetValue(this));
+            foreach (EntityProperty reference in MetaData.References.Where(r => GetReferenceId(r.IdName) != null))
+                entityToMergeTo.SetReferenceId(GetReferenceId(reference.IdName), reference.IdName);
+            entityToMergeTo.VersionNumber = Math.Max(VersionNumber, entityToMergeTo.VersionNumber);
+        }
+
+        #region Serialization
+
+        /// <summary>The code that stands for the entity's class in serialized forms.</summary>
+        public virtual int GetSerializationTypeCode()
+        {
+            return MetaData.TypeCode;
+        }
+
+        /// <summary>The element that holds the entity in XML, unless a configuration names another.</summary>
+        public virtual string GetXmlSerializationElementName()
+        {
+            return ClassName;
+        }
+
+        /// <summary>Id and VersionNumber, the persisted attributes and the references' ids as XML attributes; compositions, associations and lists as elements.</summary>
+        public virtual XmlSerializationConfig GetDefaultXmlSerializationConfiguration()
+        {
+            return EntityXmlSerializer.DefaultConfig(MetaData);
+        }
+
+        /// <summary>Writes the entity as one element, with the fields the configuration (or the default one) names.</summary>
+        public void SerializeToXml(XmlWriter writer, XmlSerializationConfig config)
+        {
+            if (writer == null)
+                throw new ArgumentNullException(nameof(writer));
+            EntityXmlSerializer.Write(this, writer, config ?? GetDefaultXmlSerializationConfiguration(), null);
+        }
+
+        /// <summary>Reads the fields that the configuration (or the default one) names from the element the reader is on.</summary>
+        public void DeserializeFromXml(XmlReader reader, XmlSerializationConfig config)
+        {
+            if (reader == null)
+                throw new ArgumentNullException(nameof(reader));
+            EntityXmlSerializer.Read(this, reader, config ?? GetDefaultXmlSerializationConfiguration());
+        }
+
+        /// <summary>Writes the entity, with its values and relationships, to the stream (left open).</summary>
+        public void SerializeToBinary(Stream stream)
+        {
+            using (var writer = new BinaryWriter(stream, Encoding.UTF8, true))
+                EntityBinarySerializer.Write(writer, this);
+        }
+
+        #endregion
 
         /// <summary>The entity now stands as persisted: nothing in it is new or changed.</summary>
         public void MarkOld()
@@ -163,7 +230,7 @@ namespace Vortal.CommonLibrary.Entities
             }
         }
 
-        protected long? GetReferenceId([CallerMemberName] string name = null)
+        protected internal long? GetReferenceId([CallerMemberName] string name = null)
         {
             string relation = name.Substring(0, name.Length - 2);
             if (_references != null && _references.TryGetValue(relation, out BaseEntity cached) && cached != null)
@@ -171,7 +238,7 @@ namespace Vortal.CommonLibrary.Entities
             return Get<long?>(name);
         }
 
-        protected void SetReferenceId(long? id, [CallerMemberName] string name = null)
+        protected internal void SetReferenceId(long? id, [CallerMemberName] string name = null)
         {
             string relation = name.Substring(0, name.Length - 2);
             if (id == 0)
@@ -209,17 +276,21 @@ namespace Vortal.CommonLibrary.Entities
         /// <summary>The ids of an aggregation list, with those added and removed since it was persisted.</summary>
         protected AggregationIdList GetIds(string listName)
         {
-            var list = (IRelationList)MetaData[listName].Property.GetValue(this);
-            return new AggregationIdList(list.Cast<BaseEntity>().Select(e => e.Id).ToList(), list.AddedIds, list.RemovedIds);
+            return new AggregationIdList((IRelationList)MetaData[listName].Property.GetValue(this));
         }
 
-        /// <summary>Whether a relationship holds something in memory, without loading it ("<c>XFilled</c>" asks of X).</summary>
+        /// <summary>
+        /// Whether a relationship holds something in memory, without loading it ("<c>XFilled</c>" asks of X),
+        /// or whether a list has persisted items removed ("<c>XRemovedIdsFilled</c>").
+        /// </summary>
         protected bool IsFilled([CallerMemberName] string name = null)
         {
             string relation = name.Substring(0, name.Length - "Filled".Length);
-            if (_lists != null && _lists.TryGetValue(relation, out IRelationList list))
-                return list.Cast<object>().Any();
-            return _references != null && _references.TryGetValue(relation, out BaseEntity cached) && cached != null;
+            bool removed = relation.EndsWith("RemovedIds");
+            IRelationList list = LoadedList(removed ? relation.Substring(0, relation.Length - "RemovedIds".Length) : relation);
+            if (list != null)
+                return (removed ? list.RemovedIds : list.Ids).Count > 0;
+            return !removed && LoadedReference(relation) != null;
         }
 
         #endregion
@@ -307,8 +378,7 @@ namespace Vortal.CommonLibrary.Entities
             foreach (EntityProperty attribute in MetaData.Attributes)
             {
                 object mine = attribute.Property.GetValue(this), theirs = attribute.Property.GetValue(other);
-                bool same = mine is byte[] bytes && theirs is byte[] otherBytes ? bytes.SequenceEqual(otherBytes) : Equals(mine, theirs);
-                if (!same)
+                if (!SameValue(mine, theirs))
                     return Differs(attribute.Name, mine, theirs);
             }
             foreach (EntityProperty reference in MetaData.References)
@@ -335,6 +405,11 @@ namespace Vortal.CommonLibrary.Entities
                 }
             }
             return true;
+        }
+
+        private static bool SameValue(object mine, object theirs)
+        {
+            return mine is byte[] bytes && theirs is byte[] otherBytes ? bytes.SequenceEqual(otherBytes) : Equals(mine, theirs);
         }
 
         public override int GetHashCode()

@@ -17,6 +17,10 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntitySimpleCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
+        public CompositionAttributesEntity CompositionAttributesEntityComposition { get => GetReference<CompositionAttributesEntity>(); set => SetReference(value); }
+
+        public long? CompositionAttributesEntityCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
+
         [Composition]
         public EntityList<GrandChildEntity> Children { get => GetList<GrandChildEntity>(); set => SetList(value); }
     }
@@ -52,6 +56,10 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntityListCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
+        public CompositionAttributesEntity CompositionAttributesEntityCompositionList { get => GetReference<CompositionAttributesEntity>(); set => SetReference(value); }
+
+        public long? CompositionAttributesEntityCompositionListId { get => GetReferenceId(); set => SetReferenceId(value); }
+
         [Composition]
         public EntityList<GrandChildListEntity> Children { get => GetList<GrandChildListEntity>(); set => SetList(value); }
     }
@@ -72,7 +80,7 @@ namespace MDAUnitTests.Entities.Test
         public long? ChildEntityListChildrenId { get => GetReferenceId(); set => SetReferenceId(value); }
     }
 
-    public class AggregatedEntity : AggregatedEntityGenerated
+    public class AggregatedEntity : AggregatedEntityGenerated, ITestEntity
     {
     }
 

@@ -42,14 +42,14 @@ namespace MDAUnitTests.Entities.Test
         public long? LongNullableAtt { get => Get<long?>(); set => Set(value); }
         public string LongTextAtt { get => Get<string>(); set => Set(value); }
         public string LongTextNullableAtt { get => Get<string>(); set => Set(value); }
-        [NonPersisted]
-        public string NonPersistedTextAtt { get => Get<string>(); set => Set(value); }
         public short ShortAtt { get => Get<short>(); set => Set(value); }
         public short? ShortNullableAtt { get => Get<short?>(); set => Set(value); }
         public float SingleAtt { get => Get<float>(); set => Set(value); }
         public float? SingleNullableAtt { get => Get<float?>(); set => Set(value); }
         public string TextAtt { get => Get<string>(); set => Set(value); }
-        public CustomList<string> TextListAtt { get => Get<CustomList<string>>(); set => Set(value); }
         public string TextNullableAtt { get => Get<string>(); set => Set(value); }
+        [NonPersisted]
+        public string NonPersistedTextAtt { get => Get<string>(); set => Set(value); }
+        public CustomList<string> TextListAtt { get => Get<CustomList<string>>(); set => Set(value); }
     }
 }

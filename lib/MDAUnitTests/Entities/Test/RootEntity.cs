@@ -4,7 +4,12 @@ using Vortal.CommonLibrary.Entities;
 
 namespace MDAUnitTests.Entities.Test
 {
-    public class RootEntity : RootEntityGenerated
+    /// <summary>An interface of the model, implemented by RootEntity and AggregatedEntity.</summary>
+    public interface ITestEntity
+    {
+    }
+
+    public class RootEntity : RootEntityGenerated, ITestEntity
     {
     }
 
@@ -36,7 +41,17 @@ namespace MDAUnitTests.Entities.Test
 
         public AggregationIdList ListAggregationIds => GetIds(nameof(ListAggregation));
 
-        public bool ListAggregationRemovedIdsFilled => ListAggregationIds.RemovedIds.Count > 0;
+        public bool ListAggregationRemovedIdsFilled => IsFilled();
+
+        [Aggregation]
+        public ITestEntity ChildEntity { get => GetReference<ITestEntity>(); set => SetReference(value); }
+
+        public long? ChildEntityId { get => GetReferenceId(); set => SetReferenceId(value); }
+
+        [Aggregation]
+        public EntityList<ITestEntity> ChildEntities => GetList<ITestEntity>();
+
+        public bool ChildEntitiesFilled => IsFilled();
     }
 
     /// <summary>A row of the JoinTest query: a grand child under the simple composition of a root.</summary>

@@ -42,7 +42,8 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 Database.CreateTable(list.LinkTable, new[]
                 {
                     new Column("OwnerId", typeof(long), false, name),
-                    new Column("TargetId", typeof(long), false, EntityMetadata.For(list.EntityType).Name)
+                    new Column("TargetId", typeof(long), false, list.EntityType.IsInterface ? null : EntityMetadata.For(list.EntityType).Name),
+                    new Column("TargetTypeCode", typeof(int), false)
                 });
             return table;
         }
@@ -124,8 +125,8 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 Table links = Database.GetTable(property.LinkTable);
                 List<object[]> rows = links.Where("OwnerId", owner.Id).ToList();
                 Log(property.LinkTable + "GetByOwnerId", rows.Count, 1);
-                Repository repository = Repository.For(property.EntityType);
-                return rows.Select(row => repository.Find((long)row[2])).ToList();
+                return rows.Select(row => Repository.For(property.EntityType.IsInterface ? BaseEntityDeserializer.GetType((int)row[3]) : property.EntityType)
+                    .Find((long)row[2])).ToList();
             }
             Table table = TableFor(meta);
             string column = property.BackReference + "Id";
@@ -191,13 +192,18 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 if (list == null)
                     continue;
                 Table links = Database.GetTable(property.LinkTable);
-                List<long> removedIds = list.RemovedIds;
-                foreach (object[] link in links.Where("OwnerId", entity.Id).Where(link => removedIds.Contains((long)link[2])).ToList())
+                List<long> removedIds = list.RemovedIds, addedIds = list.AddedIds;
+                if (removedIds.Count == 0 && addedIds.Count == 0)
+                    continue;
+                // The links of an interface-typed list carry each entity's type (ids alone may repeat across classes): written anew.
+                bool anyType = property.EntityType.IsInterface;
+                foreach (object[] link in links.Where("OwnerId", entity.Id).Where(link => anyType || removedIds.Contains((long)link[2])).ToList())
                     links.Delete((long)link[0]);
-                foreach (long added in list.AddedIds)
-                    links.Insert(new object[] { entity.Id, added });
-                if (removedIds.Count > 0 || list.AddedIds.Count > 0)
-                    Log(property.LinkTable + "Save", list.AddedIds.Count, 1);
+                foreach (object[] link in anyType
+                    ? list.Cast<BaseEntity>().Select(item => new object[] { entity.Id, item.Id, item.GetSerializationTypeCode() })
+                    : addedIds.Select(id => new object[] { entity.Id, id, EntityMetadata.For(property.EntityType).TypeCode }))
+                    links.Insert(link);
+                Log(property.LinkTable + "Save", addedIds.Count, 1);
             }
             entity.MarkOld();
         }
