@@ -13,7 +13,12 @@ namespace Vortal.CommonLibrary.Entities
         bool Remove(BaseEntity item);
         void Load(IEnumerable<BaseEntity> items);
         void MarkPersisted();
+        List<long> Ids { get; }
+        List<long> AddedIds { get; }
         List<long> RemovedIds { get; }
+
+        /// <summary>Takes back the state of a list as serialized: its ids, those added and those removed.</summary>
+        void Restore(IEnumerable<long> ids, IEnumerable<long> addedIds, IEnumerable<long> removedIds);
     }
 
     /// <summary>
@@ -22,7 +27,7 @@ namespace Vortal.CommonLibrary.Entities
     /// </summary>
     public class EntityList<T> : CustomList<T>, IList<T>, IRelationList where T : class
     {
-        private readonly List<long> _persistedIds = new List<long>();
+        private readonly List<long> _removedIds = new List<long>();
         private readonly BaseEntity _owner;
         private readonly EntityProperty _property;
         private readonly AggregationIdList _ids;
@@ -55,10 +60,10 @@ namespace Vortal.CommonLibrary.Entities
             }
         }
 
-        /// <summary>The ids of persisted items that are no longer in the list.</summary>
+        /// <summary>The ids of persisted items taken out of the list since it was last persisted.</summary>
         public List<long> RemovedIds
         {
-            get { return _persistedIds.Where(id => !this.Any(item => Id(item) == id)).ToList(); }
+            get { return _ids != null ? _ids.RemovedIds?.ToList() ?? new List<long>() : _removedIds.ToList(); }
         }
 
         public new void Add(T item)
@@ -147,8 +152,19 @@ namespace Vortal.CommonLibrary.Entities
 
         void IRelationList.MarkPersisted()
         {
-            _persistedIds.Clear();
-            _persistedIds.AddRange(this.Select(Id).Where(id => id != 0));
+            _removedIds.Clear();
+        }
+
+        List<long> IRelationList.Ids => _ids?.ToList() ?? this.Select(Id).ToList();
+
+        List<long> IRelationList.AddedIds => _ids?.AddedIds?.ToList() ?? new List<long>();
+
+        void IRelationList.Restore(IEnumerable<long> ids, IEnumerable<long> addedIds, IEnumerable<long> removedIds)
+        {
+            if (_ids != null)
+                _ids.Restore(ids, addedIds, removedIds);
+            else
+                _removedIds.AddRange(removedIds);
         }
 
         private static long Id(T item)
@@ -165,7 +181,10 @@ namespace Vortal.CommonLibrary.Entities
             }
             else if (_owner != null)
             {
-                ((BaseEntity)(object)item).SetOwner(_property.BackReference, _owner);
+                var entity = (BaseEntity)(object)item;
+                if (!entity.IsNew)
+                    _removedIds.Remove(entity.Id);
+                entity.SetOwner(_property.BackReference, _owner);
             }
         }
 
@@ -178,7 +197,10 @@ namespace Vortal.CommonLibrary.Entities
             }
             else if (_owner != null && !Contains(item))
             {
-                ((BaseEntity)(object)item).SetOwner(_property.BackReference, null);
+                var entity = (BaseEntity)(object)item;
+                if (!entity.IsNew)
+                    _removedIds.Add(entity.Id);
+                entity.SetOwner(_property.BackReference, null);
             }
         }
     }
@@ -267,6 +289,16 @@ namespace Vortal.CommonLibrary.Entities
         {
             _ids.AddRange(ids);
             MarkPersisted();
+        }
+
+        internal void Restore(IEnumerable<long> ids, IEnumerable<long> addedIds, IEnumerable<long> removedIds)
+        {
+            List<long> added = addedIds.ToList(), removed = removedIds.ToList();
+            _ids.AddRange(ids);
+            _persistedIds.AddRange(ids.Except(added).Concat(removed));
+            AddedIds = added.Count == 0 ? null : added;
+            RemovedIds = removed.Count == 0 ? null : removed;
+            Version++;
         }
 
         internal void MarkPersisted()

@@ -29,6 +29,10 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntityWithSingleCompositionSimpleCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
+        public CompositionAttributesEntity CompositionAttributesEntityComposition { get => GetReference<CompositionAttributesEntity>(); set => SetReference(value); }
+
+        public long? CompositionAttributesEntityCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
+
         [Composition]
         public EntityList<GrandChildEntity> Children { get => GetList<GrandChildEntity>(); set => SetList(value); }
     }
@@ -64,6 +68,9 @@ namespace MDAUnitTests.Entities.Test
 
         public long? RootEntityListCompositionId { get => GetReferenceId(); set => SetReferenceId(value); }
 
+        public CompositionAttributesEntity CompositionAttributesEntityCompositionList { get => GetReference<CompositionAttributesEntity>(); set => SetReference(value); }
+
+        public long? CompositionAttributesEntityCompositionListId { get => GetReferenceId(); set => SetReferenceId(value); }
 
         [Composition]
         public EntityList<GrandChildListEntity> Children { get => GetList<GrandChildListEntity>(); set => SetList(value); }
@@ -85,7 +92,7 @@ namespace MDAUnitTests.Entities.Test
         public long? ChildEntityListChildrenId { get => GetReferenceId(); set => SetReferenceId(value); }
     }
 
-    public class AggregatedEntity : AggregatedEntityGenerated
+    public class AggregatedEntity : AggregatedEntityGenerated, ITestEntity
     {
     }
 
@@ -95,5 +102,8 @@ namespace MDAUnitTests.Entities.Test
         public static readonly Repository<AggregatedEntity> Repository = new Repository<AggregatedEntity>();
 
         public string Name { get => Get<string>(); set => Set(value); }
+
+        [Aggregation]
+        public EntityList<ITestEntity> ChildEntities => GetList<ITestEntity>();
     }
 }

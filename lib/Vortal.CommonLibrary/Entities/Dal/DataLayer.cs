@@ -47,7 +47,8 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 Database.CreateTable(prefix + list.LinkTable, new[]
                 {
                     new Column("OwnerId", typeof(long), false, name),
-                    new Column("TargetId", typeof(long), false, prefix + EntityMetadata.For(list.EntityType).Name)
+                    new Column("TargetId", typeof(long), false, list.EntityType.IsInterface ? null : prefix + EntityMetadata.For(list.EntityType).Name),
+                    new Column("TargetTypeCode", typeof(int), false)
                 });
             return table;
         }
@@ -145,6 +146,13 @@ namespace Vortal.CommonLibrary.Entities.Dal
             List<long> ids = LinkTableFor(property).Where("OwnerId", owner.Id).Select(link => (long)link[2]).ToList();
             Log(property.LinkTable + "GetByOwnerId", ids.Count, 1);
             return ids;
+        }
+
+        /// <summary>The class of an entity that an interface-typed aggregation list of an owner links to, by the type code of its link.</summary>
+        internal static Type LinkedType(EntityProperty property, BaseEntity owner, long id)
+        {
+            object[] link = LinkTableFor(property).Where("OwnerId", owner.Id).First(row => (long)row[2] == id);
+            return BaseEntityDeserializer.GetType((int)link[3]);
         }
 
         /// <summary>
@@ -245,7 +253,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 foreach (object[] link in links.Where("OwnerId", entity.Id).Where(link => removedIds.Contains((long)link[2])).ToList())
                     links.Delete((long)link[0]);
                 foreach (long added in addedIds)
-                    links.Insert(new object[] { entity.Id, added });
+                    links.Insert(new object[] { entity.Id, added, TypeCode(entity, property, added) });
                 if (removedIds.Count > 0 || addedIds.Count > 0)
                     Log(property.LinkTable + "Save", addedIds.Count, 1);
             }
@@ -271,6 +279,14 @@ namespace Vortal.CommonLibrary.Entities.Dal
             if (deleted > 0)
                 BusinessTransaction.CurrentContext?.LogNIE(entity, NIEActionEnum.Delete, entity.VersionNumber, isRoot);
             entity.IsDeleted = true;
+        }
+
+        /// <summary>The type code of an entity an aggregation list links to: its class's, or for an interface-typed list that of the item with the id.</summary>
+        private static int TypeCode(BaseEntity owner, EntityProperty list, long id)
+        {
+            if (!list.EntityType.IsInterface)
+                return EntityMetadata.For(list.EntityType).TypeCode;
+            return owner.LoadedList(list.Name).Cast<BaseEntity>().First(item => item.Id == id).GetSerializationTypeCode();
         }
 
         /// <summary>
