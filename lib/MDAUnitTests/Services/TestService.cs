@@ -78,6 +78,23 @@ namespace MDAUnitTests.Services
         public SampleQuerySingleResponseMessage SampleQuerySingle(SampleQuerySingleRequestMessage request) =>
             Run(request, () => new SampleQuerySingleResponseMessage { QueryResult = DataContractMapper.ToDataContract<SampleEntityDataContract>(SampleEntity.Repository.SampleQuerySingle().FirstOrDefault()) });
 
+        /// <summary>
+        /// The sample of the model's interface-typed contracts: a root entity (1) holding an aggregated entity (3)
+        /// and a root entity (4), and an aggregated entity (2) holding an aggregated entity (5) and a root entity (6),
+        /// answered as ITestEntity contracts of their own classes.
+        /// </summary>
+        public GetITestEntitiesResponseMessage GetITestEntities(GetITestEntitiesRequestMessage request) =>
+            Run(request, () =>
+            {
+                var root = new RootEntity { Id = 1 };
+                root.ChildEntities.Add(new AggregatedEntity { Id = 3 });
+                root.ChildEntities.Add(new RootEntity { Id = 4 });
+                var aggregated = new AggregatedEntity { Id = 2 };
+                aggregated.ChildEntities.Add(new AggregatedEntity { Id = 5 });
+                aggregated.ChildEntities.Add(new RootEntity { Id = 6 });
+                return new GetITestEntitiesResponseMessage { Entities = List<ITestEntity, ITestEntityDataContract>(new ITestEntity[] { root, aggregated }) };
+            });
+
         /// <summary>Creates the root entity the request carries, or updates it when it has an id.</summary>
         public SaveRootEntityResponseMessage SaveRootEntity(SaveRootEntityRequestMessage request) =>
             Run(request, () =>

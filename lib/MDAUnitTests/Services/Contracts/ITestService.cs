@@ -23,6 +23,7 @@ namespace MDAUnitTests.Services.Contracts
         HousesForSaleResponseMessage HousesForSale(HousesForSaleRequestMessage request);
         HouseUpdateHousesForSaleStatusResponseMessage HouseUpdateHousesForSaleStatus(HouseUpdateHousesForSaleStatusRequestMessage request);
         SampleQuerySingleResponseMessage SampleQuerySingle(SampleQuerySingleRequestMessage request);
+        GetITestEntitiesResponseMessage GetITestEntities(GetITestEntitiesRequestMessage request);
         SaveRootEntityResponseMessage SaveRootEntity(SaveRootEntityRequestMessage request);
     }
 }

@@ -38,6 +38,16 @@ namespace Vortal.CommonLibrary.MvcLib.Models
             return model;
         }
 
+        /// <summary>The list of model value nodes updated (or a new one, when none is given) from a list contract; null when it lists nothing.</summary>
+        public static NodeBase<TValueNode> Transform<TValueNode, TModel>(NodeBase<TValueNode> nodes, object contract)
+            where TValueNode : ModelValueNode<TModel>, new() where TModel : class
+        {
+            var collection = new ModelValueNodeCollection<TValueNode, TModel>();
+            collection.Load(nodes);
+            collection.FromContract(contract);
+            return collection.Value;
+        }
+
         /// <summary>The contract of the given type that the model's nodes fill; temporary (negative) ids go as none.</summary>
         public static object ToDataContract(ModelBase model, Type contractType)
         {

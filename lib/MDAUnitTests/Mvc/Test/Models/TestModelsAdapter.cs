@@ -2,6 +2,7 @@ using MDAUnitTests.Services.Contracts.Test;
 using Vortal.CommonLibrary.Common;
 using Vortal.CommonLibrary.MvcLib.Models;
 using Vortal.CommonLibrary.MvcLib.STS;
+using Vortal.CommonLibrary.MvcLib.TreeModel;
 using Vortal.CommonLibrary.SOA;
 
 namespace MDAUnitTests.Mvc.Test.Models
@@ -16,6 +17,9 @@ namespace MDAUnitTests.Mvc.Test.Models
         public static WifeModel Transform(WifeModel model, WifeDataContract contract) => ModelAdapter.Transform(model, contract);
         public static SampleEntityModel Transform(SampleEntityModel model, SampleEntityDataContract contract) => ModelAdapter.Transform(model, contract);
         public static HousesForSaleQueryResultSetModel Transform(HousesForSaleQueryResultSetModel model, HousesForSaleQueryResultSetDataContract contract) => ModelAdapter.Transform(model, contract);
+
+        public static NodeBase<ITestEntityModelValueNode> Transform(NodeBase<ITestEntityModelValueNode> nodes, CustomListDataContract<ITestEntityDataContract> contract) =>
+            ModelAdapter.Transform<ITestEntityModelValueNode, ITestEntityModel>(nodes, contract);
 
         public static RootEntityDataContract Transform(this RootEntityModel model) => Contract<RootEntityDataContract>(model);
 

@@ -18,9 +18,17 @@ namespace MDAUnitTests.Services.Contracts.Test
         public int VersionNumber { get; set; }
     }
 
-    public class AggregatedEntityDataContract : AggregatedEntityUpdateDataContract
+    public class AggregatedEntityDataContract : AggregatedEntityUpdateDataContract, ITestEntityDataContract
     {
         public AuditFieldsDataContract AuditFields { get; set; }
+        public CustomListDataContract<ITestEntityDataContract> ChildEntities { get; set; }
+    }
+
+    /// <summary>The contracts of the entities that implement ITestEntity.</summary>
+    public interface ITestEntityDataContract
+    {
+        long Id { get; set; }
+        CustomListDataContract<ITestEntityDataContract> ChildEntities { get; set; }
     }
 
     public class GrandChildEntityCreateDataContract
@@ -102,9 +110,10 @@ namespace MDAUnitTests.Services.Contracts.Test
         public int VersionNumber { get; set; }
     }
 
-    public class RootEntityDataContract : RootEntityUpdateDataContract
+    public class RootEntityDataContract : RootEntityUpdateDataContract, ITestEntityDataContract
     {
         public AuditFieldsDataContract AuditFields { get; set; }
+        public CustomListDataContract<ITestEntityDataContract> ChildEntities { get; set; }
     }
 
     public class HouseCreateDataContract

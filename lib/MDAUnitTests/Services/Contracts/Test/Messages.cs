@@ -145,6 +145,16 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class SampleQuerySingleResponseMessage : QueryResponseMessage<SampleEntityDataContract> { }
 
+    public class GetITestEntitiesRequestMessage : RequestMessageBase
+    {
+        public GetITestEntitiesRequestMessage(RequestMessageInfo info) : base(info) { }
+    }
+
+    public class GetITestEntitiesResponseMessage : ResponseMessageBase
+    {
+        public CustomListDataContract<ITestEntityDataContract> Entities { get; set; }
+    }
+
     public class SaveRootEntityRequestMessage : RequestMessageBase
     {
         public SaveRootEntityRequestMessage(BusinessTransaction businessTransaction) : base(businessTransaction) { }

@@ -26,6 +26,7 @@ namespace MDAUnitTests.Services.Contracts.Test
         public HousesForSaleResponseMessage HousesForSale(HousesForSaleRequestMessage request) => Call(request, s => s.HousesForSale(request));
         public HouseUpdateHousesForSaleStatusResponseMessage HouseUpdateHousesForSaleStatus(HouseUpdateHousesForSaleStatusRequestMessage request) => Call(request, s => s.HouseUpdateHousesForSaleStatus(request));
         public SampleQuerySingleResponseMessage SampleQuerySingle(SampleQuerySingleRequestMessage request) => Call(request, s => s.SampleQuerySingle(request));
+        public GetITestEntitiesResponseMessage GetITestEntities(GetITestEntitiesRequestMessage request) => Call(request, s => s.GetITestEntities(request));
         public SaveRootEntityResponseMessage SaveRootEntity(SaveRootEntityRequestMessage request) => Call(request, s => s.SaveRootEntity(request));
     }
 }
