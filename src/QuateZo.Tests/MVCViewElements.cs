@@ -1,6 +1,5 @@
 using QuateZo.Tests;
 using NUnit.Framework;
-using Vortal.CommonLibrary.MvcLib.ServiceObject.Models;
 using Vortal.CommonLibrary.MvcLib.TreeModel;
 using Vortal.CommonLibrary.MvcLib.ViewElements.Elements;
 using MDAUnitTests.Mvc.Test.Models;

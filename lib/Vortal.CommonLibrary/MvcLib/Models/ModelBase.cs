@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Web.Mvc;
 using Vortal.CommonLibrary.Common;
 using Vortal.CommonLibrary.MvcLib.TreeModel;
 using Vortal.CommonLibrary.MvcLib.TreeModel.ValueNodes;
+using Vortal.CommonLibrary.MvcLib.Validation.Errors;
 
 namespace Vortal.CommonLibrary.MvcLib.Models
 {
@@ -54,6 +56,32 @@ namespace Vortal.CommonLibrary.MvcLib.Models
 
         /// <summary>The models held below this one, in its model value nodes and their lists.</summary>
         internal IEnumerable<ModelBase> ChildModels => Nodes().Select(node => node.Value).OfType<IModelHolder>().SelectMany(holder => holder.Models);
+
+        /// <summary>
+        /// Validates every node of the model and the models below it; answers whether all are valid. The errors
+        /// go into the MVC model state too, when one is given, under each node's name.
+        /// </summary>
+        public bool Validate(ModelStateDictionary modelState)
+        {
+            bool valid = Validate();
+            foreach (Node node in InvalidNodes)
+                foreach (ValidationError error in node.Errors)
+                    modelState?.AddModelError(node.NodeId?.Name ?? node.Name, error.Message);
+            return valid;
+        }
+
+        protected override bool ValidateInternal()
+        {
+            bool valid = true;
+            foreach (Node node in Nodes().Select(node => node.Value).Where(node => node != this))
+                valid &= node.Validate();
+            foreach (ModelBase child in ChildModels)
+                valid &= child.Validate();
+            return valid;
+        }
+
+        /// <summary>The errors of the model's nodes, node by node, as the latest validation found them.</summary>
+        public IEnumerable<Node> InvalidNodes => Nodes().Select(node => node.Value).Where(node => node.Errors.Count > 0);
 
         internal void MarkDirty()
         {

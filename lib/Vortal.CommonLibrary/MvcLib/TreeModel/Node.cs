@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Vortal.CommonLibrary.Common.Shared.ValidatorRules;
 using Vortal.CommonLibrary.MvcLib.Models;
+using Vortal.CommonLibrary.MvcLib.Validation.Errors;
 
 namespace Vortal.CommonLibrary.MvcLib.TreeModel
 {
@@ -15,11 +17,45 @@ namespace Vortal.CommonLibrary.MvcLib.TreeModel
         /// <summary>The name of the owner's property that holds this node.</summary>
         internal string Name { get; set; }
 
+        /// <summary>How views name and label the node.</summary>
+        public NodeIdentifier NodeId { get; set; }
+
+        /// <summary>Whether the node was valid at its latest validation (true before any).</summary>
+        public bool IsValid { get; private set; } = true;
+
+        /// <summary>Whether the node was valid at the validation before the latest one.</summary>
+        public bool WasValid { get; private set; } = true;
+
+        /// <summary>What the latest validation found wrong with the node.</summary>
+        public IList<ValidationError> Errors { get; } = new List<ValidationError>();
+
+        /// <summary>Validates the node: answers, and keeps as IsValid, whether it has no error.</summary>
+        public bool Validate()
+        {
+            WasValid = IsValid;
+            Errors.Clear();
+            IsValid = ValidateInternal();
+            return IsValid;
+        }
+
+        /// <summary>Fills Errors; answers whether what the node holds is valid too.</summary>
+        protected virtual bool ValidateInternal()
+        {
+            return true;
+        }
+
         /// <summary>Takes the value a data contract carries, as read from the service (nothing turns dirty).</summary>
         internal abstract void FromContract(object value);
 
         /// <summary>The value as a data contract of the given type carries it.</summary>
         internal abstract object ToContract(Type contractType);
+    }
+
+    /// <summary>How views name a node (the field's id) and label it.</summary>
+    public class NodeIdentifier
+    {
+        public string Name { get; set; }
+        public string Label { get; set; }
     }
 
     /// <summary>What a list of nodes tells the value node that holds it.</summary>
@@ -137,6 +173,18 @@ namespace Vortal.CommonLibrary.MvcLib.TreeModel
         }
 
         public bool HasValue => _value != null;
+
+        /// <summary>The rules the value keeps; a missing value needs none of them unless one requires it.</summary>
+        public IList<ValidatorRule> Rules { get; } = new List<ValidatorRule>();
+
+        protected override bool ValidateInternal()
+        {
+            if (ValidatorRule.IsMissing(_value) && !Rules.OfType<RequiredRule>().Any())
+                return true;
+            foreach (ValidatorRule rule in Rules.Where(rule => !rule.IsValid(_value)))
+                Errors.Add(new ValidationError(this, rule.ErrorMessage));
+            return Errors.Count == 0;
+        }
 
         /// <summary>Keeps what depends on the value in step when it changes.</summary>
         protected virtual void OnValueChanged(T old, T value)

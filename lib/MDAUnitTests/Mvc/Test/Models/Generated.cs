@@ -1,3 +1,4 @@
+using Vortal.CommonLibrary.Common.Shared.ValidatorRules;
 using Vortal.CommonLibrary.MvcLib.Models;
 using Vortal.CommonLibrary.MvcLib.TreeModel.ValueNodes;
 
@@ -109,5 +110,21 @@ namespace MDAUnitTests.Mvc.Test.Models.Generated
         public StringValueNode Name { get; } = new StringValueNode();
         public Int32ValueNode NumberOfRooms { get; } = new Int32ValueNode();
         public BooleanValueNode IsForSale { get; } = new BooleanValueNode();
+    }
+
+    /// <summary>A model whose attributes carry the validator rules.</summary>
+    public abstract class ValidationEntityModelGenerated : ModelBase
+    {
+        public StringValueNode TextAtt1 { get; } = new StringValueNode { Rules = { new RequiredRule(), new UrlRule() } };
+        public StringValueNode TextAtt2 { get; } = new StringValueNode { Rules = { new EmailRule() } };
+        public StringValueNode TextAtt3 { get; } = new StringValueNode { Rules = { new RequiredRule(), new RegexRule(@"^\d{4}-\d{3}$") } };
+        public StringValueNode TextAtt4 { get; } = new StringValueNode { Rules = { new RegexRule(@"^\d{4}-\d{3}$") } };
+        public StringValueNode TextAtt5 { get; } = new StringValueNode { Rules = { new RequiredRule() } };
+        public Int32ValueNode Num1 { get; } = new Int32ValueNode { Rules = { new RangeRule<int>(0, 10) } };
+        public Int32ValueNode Num2 { get; } = new Int32ValueNode { Rules = { new GreaterThanRule<int>(10) } };
+        public Int32ValueNode Num3 { get; } = new Int32ValueNode { Rules = { new GreaterOrEqualRule<int>(10) } };
+        public Int32ValueNode Num4 { get; } = new Int32ValueNode { Rules = { new LowerThanRule<int>(10) } };
+        public Int32ValueNode Num5 { get; } = new Int32ValueNode { Rules = { new LowerOrEqualRule<int>(10) } };
+        public Int32ValueNode Num6 { get; } = new Int32ValueNode { Rules = { new EqualRule<int>(10) } };
     }
 }

@@ -16,6 +16,7 @@ namespace MDAUnitTests.Mvc.Test.Models
     public class SampleEntityModel : SampleEntityModelGenerated { }
     public class NonPersistedAttributesEntityModel : NonPersistedAttributesEntityModelGenerated { }
     public class HousesForSaleQueryResultSetModel : HousesForSaleQueryResultSetModelGenerated { }
+    public class ValidationEntityModel : ValidationEntityModelGenerated { }
 
     /// <summary>The models of the entities that implement ITestEntity.</summary>
     public interface ITestEntityModel
