@@ -31,11 +31,6 @@ namespace Vortal.CommonLibrary.SOA
             object contract = Activator.CreateInstance(contractType);
             foreach (PropertyInfo target in contractType.GetProperties().Where(p => p.CanWrite))
             {
-                if (target.Name == "AuditFields")
-                {
-                    target.SetValue(contract, entity.AuditFields == null ? null : Copy(entity.AuditFields, new AuditFieldsDataContract()));
-                    continue;
-                }
                 PropertyInfo source = entity.GetType().GetProperty(target.Name);
                 object value = source?.GetValue(entity);
                 if (value is BaseEntity child)
@@ -147,13 +142,6 @@ namespace Vortal.CommonLibrary.SOA
                 return declared;
             return _contractTypes.GetOrAdd(Tuple.Create(entityType, declared), key => declared.Assembly.GetTypes()
                 .First(t => t.Name == EntityMetadata.For(entityType).Name + "DataContract" && declared.IsAssignableFrom(t)));
-        }
-
-        private static TTarget Copy<TTarget>(object source, TTarget target)
-        {
-            foreach (PropertyInfo property in typeof(TTarget).GetProperties())
-                property.SetValue(target, source.GetType().GetProperty(property.Name).GetValue(source));
-            return target;
         }
     }
 }

@@ -95,16 +95,6 @@ namespace Vortal.CommonLibrary.SOA
         }
     }
 
-    public class AuditFieldsDataContract
-    {
-        public DateTime CreateDate { get; set; }
-        public string CreateAuthor { get; set; }
-        public ApplicationNamesEnum CreateAppName { get; set; }
-        public DateTime VersionDate { get; set; }
-        public string VersionAuthor { get; set; }
-        public ApplicationNamesEnum VersionAppName { get; set; }
-    }
-
     internal interface ICUDRequestMessage
     {
         IEnumerable CreateItems { get; }

@@ -1,5 +1,6 @@
 using System;
 using Vortal.CommonLibrary.Collections;
+using Vortal.CommonLibrary.Entities;
 using Vortal.CommonLibrary.SOA;
 
 namespace MDAUnitTests.Services.Contracts.Test
@@ -20,7 +21,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class AggregatedEntityDataContract : AggregatedEntityUpdateDataContract, ITestEntityDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
         public CustomListDataContract<ITestEntityDataContract> ChildEntities { get; set; }
     }
 
@@ -70,7 +71,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class GrandChildListEntityDataContract : GrandChildListEntityUpdateDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
     }
 
     public class ChildEntityListCreateDataContract
@@ -88,7 +89,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class ChildEntityListDataContract : ChildEntityListUpdateDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
     }
 
     public class RootEntityCreateDataContract
@@ -112,7 +113,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class RootEntityDataContract : RootEntityUpdateDataContract, ITestEntityDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
         public CustomListDataContract<ITestEntityDataContract> ChildEntities { get; set; }
     }
 
@@ -135,7 +136,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class HouseDataContract : HouseUpdateDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
     }
 
     public class HusbandCreateDataContract
@@ -152,7 +153,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class HusbandDataContract : HusbandUpdateDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
     }
 
     public class WifeCreateDataContract
@@ -169,7 +170,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class WifeDataContract : WifeUpdateDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
     }
 
     public class SampleEntityCreateDataContract
@@ -185,7 +186,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class SampleEntityDataContract : SampleEntityUpdateDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
     }
 
     public class NonPersistedAttributesEntityCreateDataContract
@@ -203,7 +204,7 @@ namespace MDAUnitTests.Services.Contracts.Test
 
     public class NonPersistedAttributesEntityDataContract : NonPersistedAttributesEntityUpdateDataContract
     {
-        public AuditFieldsDataContract AuditFields { get; set; }
+        public AuditFields AuditFields { get; set; }
     }
 
     public enum HousesForSaleOrderParamDataContract
