@@ -105,11 +105,15 @@ namespace Vortal.CommonLibrary.Entities.Dal
             return Visible(meta, table, table.Rows()).Select(row => Materialize(meta, table, row, getAuditFields)).ToList();
         }
 
-        /// <summary>Runs one of the model's queries over the entities of a class, logged as its procedure.</summary>
+        /// <summary>
+        /// Runs one of the model's queries over the entities of a class, logged as its procedure. A query that
+        /// answers entities returns their whole rows, audit fields included; one that answers records, their fields.
+        /// </summary>
         internal static List<TResult> Query<TResult>(EntityMetadata meta, string name, Func<IEnumerable<BaseEntity>, IEnumerable<TResult>> query)
         {
-            List<TResult> results = query(Read(meta, false)).ToList();
-            Log(meta.Name + name, results.Count, typeof(BaseEntity).IsAssignableFrom(typeof(TResult)) ? Columns(TableFor(meta), false) : typeof(TResult).GetProperties().Length);
+            bool entities = typeof(BaseEntity).IsAssignableFrom(typeof(TResult));
+            List<TResult> results = query(Read(meta, entities)).ToList();
+            Log(meta.Name + name, results.Count, entities ? Columns(TableFor(meta), true) : typeof(TResult).GetProperties().Length);
             return results;
         }
 
