@@ -113,7 +113,8 @@ namespace Vortal.CommonLibrary.Entities.Dal
         {
             bool entities = typeof(BaseEntity).IsAssignableFrom(typeof(TResult));
             List<TResult> results = query(Read(meta, entities)).ToList();
-            Log(meta.Name + name, results.Count, entities ? Columns(TableFor(meta), true) : typeof(TResult).GetProperties().Length);
+            EntityMetadata answered = typeof(TResult) == typeof(BaseEntity) || !entities ? meta : EntityMetadata.For(typeof(TResult));
+            Log(meta.Name + name, results.Count, entities ? Columns(TableFor(answered), true) : typeof(TResult).GetProperties().Length);
             return results;
         }
 
