@@ -200,7 +200,8 @@ namespace Vortal.CommonLibrary.Entities
                 long? id = GetReferenceId(property.IdName);
                 if (id.GetValueOrDefault() == 0)
                     return null;
-                loaded = Repository.For(property.EntityType).Find(id.Value);
+                Type type = property.EntityType.IsInterface ? EntityMetadata.ForTypeCode(property.EntityType, Get<int>(property.TypeCodeName)) : property.EntityType;
+                loaded = Repository.For(type).Find(id.Value);
             }
             else if (_materialized && Load(name))
             {
@@ -335,6 +336,8 @@ namespace Vortal.CommonLibrary.Entities
 
         internal object GetColumn(string column)
         {
+            if (column.EndsWith("TypeCode", StringComparison.Ordinal))
+                return LoadedReference(column.Substring(0, column.Length - "TypeCode".Length))?.GetSerializationTypeCode() ?? Get<int?>(column);
             EntityProperty property = MetaData[column];
             if (property != null)
                 return property.Property.GetValue(this);

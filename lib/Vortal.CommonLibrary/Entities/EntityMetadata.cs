@@ -112,6 +112,9 @@ namespace Vortal.CommonLibrary.Entities
         /// <summary>The column of a reference or parent: the property's name and "Id".</summary>
         public string IdName => Name + "Id";
 
+        /// <summary>The column that keeps the class (its type code) of what an interface-typed reference points at.</summary>
+        public string TypeCodeName => Name + "TypeCode";
+
         /// <summary>Whether a reference's id may be empty (its Id property is a long?).</summary>
         public bool Nullable => Owner.Type.GetProperty(IdName)?.PropertyType != typeof(long);
 
@@ -177,6 +180,13 @@ namespace Vortal.CommonLibrary.Entities
         public static EntityMetadata For(Type type)
         {
             return _cache.GetOrAdd(type, t => new EntityMetadata(t));
+        }
+
+        /// <summary>The entity class, of those beside the declared type that implement or extend it, that a type code stands for.</summary>
+        public static Type ForTypeCode(Type declared, int typeCode)
+        {
+            return declared.Assembly.GetTypes()
+                .First(t => !t.IsAbstract && declared.IsAssignableFrom(t) && typeof(BaseEntity).IsAssignableFrom(t) && For(t).TypeCode == typeCode);
         }
 
         public EntityProperty this[string name] => _byName.TryGetValue(name, out EntityProperty property) ? property : null;

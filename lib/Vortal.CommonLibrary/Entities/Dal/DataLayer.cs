@@ -40,6 +40,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
             columns.AddRange(meta.Attributes.Select(a => new Column(a.Name, a.Property.PropertyType,
                 !a.Property.PropertyType.IsValueType || Nullable.GetUnderlyingType(a.Property.PropertyType) != null)));
             columns.AddRange(meta.References.Select(r => new Column(r.IdName, typeof(long), r.Nullable, r.EntityType.IsInterface ? null : prefix + EntityMetadata.For(r.EntityType).Name)));
+            columns.AddRange(meta.References.Where(r => r.EntityType.IsInterface).Select(r => new Column(r.TypeCodeName, typeof(int))));
             Table table = Database.CreateTable(name, columns);
             foreach (EntityProperty reference in meta.References.Where(r => !r.EntityType.IsInterface))
                 TableFor(EntityMetadata.For(reference.EntityType));
@@ -157,7 +158,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
         internal static Type LinkedType(EntityProperty property, BaseEntity owner, long id)
         {
             object[] link = LinkTableFor(property).Where("OwnerId", owner.Id).First(row => (long)row[2] == id);
-            return BaseEntityDeserializer.GetType((int)link[3]);
+            return EntityMetadata.ForTypeCode(property.EntityType, (int)link[3]);
         }
 
         /// <summary>
@@ -343,6 +344,7 @@ namespace Vortal.CommonLibrary.Entities.Dal
             row.AddRange(changed);
             row.AddRange(meta.Attributes.Select(a => a.Property.GetValue(entity)));
             row.AddRange(meta.References.Select(r => entity.GetColumn(r.IdName)));
+            row.AddRange(meta.References.Where(r => r.EntityType.IsInterface).Select(r => entity.GetColumn(r.TypeCodeName)));
             return row.ToArray();
         }
 
@@ -355,6 +357,8 @@ namespace Vortal.CommonLibrary.Entities.Dal
                 attribute.Property.SetValue(entity, row[table.Ordinal(attribute.Name)]);
             foreach (EntityProperty reference in meta.References)
                 entity.SetColumn(reference.IdName, row[table.Ordinal(reference.IdName)]);
+            foreach (EntityProperty reference in meta.References.Where(r => r.EntityType.IsInterface))
+                entity.SetColumn(reference.TypeCodeName, row[table.Ordinal(reference.TypeCodeName)]);
             if (getAuditFields)
                 entity.AuditFields = new AuditFields
                 {
