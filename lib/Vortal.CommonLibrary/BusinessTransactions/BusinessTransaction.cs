@@ -131,11 +131,17 @@ namespace Vortal.CommonLibrary.BusinessTransactions
             }
             catch (Exception ex)
             {
-                _log.Result = BTResultEnum.Failed;
-                _log.FailureReason = ex.Message;
-                _log.DetailedFailureReason = ex.ToString();
+                Fail(ex);
                 throw;
             }
+        }
+
+        /// <summary>Logs the failure that ends the work.</summary>
+        internal void Fail(Exception ex)
+        {
+            _log.Result = BTResultEnum.Failed;
+            _log.FailureReason = ex.Message;
+            _log.DetailedFailureReason = ex.ToString();
         }
 
         /// <summary>The work of a derived transaction; a plain one is used as a context around work done in place.</summary>
@@ -165,9 +171,13 @@ namespace Vortal.CommonLibrary.BusinessTransactions
                 return;
             State = BusinessTransactionState.Disposed;
             _current = ParentBusinessTransaction;
+            if (Transaction.Current?.TransactionInformation.Status == TransactionStatus.Aborted)
+                _log.Result = BTResultEnum.Failed;
             bool failed = _log.Result == BTResultEnum.Failed;
             foreach (NIELog nie in _log.RelatedNIEs)
                 nie.ActionResult = failed ? NIEActionResultEnum.Discarded : NIEActionResultEnum.Persisted;
+            if (failed)
+                Discard(_log.EnlistedTransactions);
             if (_scope != null)
             {
                 if (!failed)
@@ -176,6 +186,17 @@ namespace Vortal.CommonLibrary.BusinessTransactions
             }
             if (ParentBusinessTransaction == null)
                 LatePersister.Add(UniqueId.ToString(), _log);
+        }
+
+        /// <summary>Marks discarded the NIEs of enlisted transactions, whose work a failure of the one they are enlisted in rolled back.</summary>
+        private static void Discard(IEnumerable<BTLog> enlisted)
+        {
+            foreach (BTLog log in enlisted)
+            {
+                foreach (NIELog nie in log.RelatedNIEs)
+                    nie.ActionResult = NIEActionResultEnum.Discarded;
+                Discard(log.EnlistedTransactions);
+            }
         }
     }
 }

@@ -56,28 +56,34 @@ namespace Vortal.CommonLibrary.Entities.Dal
 
         internal static void Persist(BaseEntity entity)
         {
-            using (TransactionScope scope = BaseEntity.CreateTransactionScope())
-            {
-                Save(new[] { entity }, true, false);
-                scope.Complete();
-            }
+            InScope(() => Save(new[] { entity }, true, false));
         }
 
         /// <summary>Saves a list of entities, with their compositions, as one procedure for each class of rows written.</summary>
         internal static void Save(IEnumerable<BaseEntity> entities)
         {
-            using (TransactionScope scope = BaseEntity.CreateTransactionScope())
-            {
-                Save(entities.ToList(), true, true);
-                scope.Complete();
-            }
+            InScope(() => Save(entities.ToList(), true, true));
         }
 
         internal static void Delete(BaseEntity entity)
         {
+            InScope(() => Delete(entity, true));
+        }
+
+        /// <summary>Writes in a transaction scope; a failure aborts it, and the current business transaction fails with it.</summary>
+        private static void InScope(Action write)
+        {
             using (TransactionScope scope = BaseEntity.CreateTransactionScope())
             {
-                Delete(entity, true);
+                try
+                {
+                    write();
+                }
+                catch (Exception ex)
+                {
+                    BusinessTransaction.CurrentContext?.Fail(ex);
+                    throw;
+                }
                 scope.Complete();
             }
         }
