@@ -64,7 +64,7 @@ namespace MDAUnitTests.Services
                 var order = (HousesForSaleOrderParamEnum)(request.OrderParam ?? HousesForSaleOrderParamDataContract.NumberOfRoomsDesc);
                 var houses = House.Repository.HousesForSale(request.NumberOfRooms, request.MinimumNumberOfRooms, order)
                     .Skip(request.StartIdx > 0 ? request.StartIdx - 1 : 0)
-                    .Take(request.EndIdx > 0 ? request.EndIdx - request.StartIdx + 1 : int.MaxValue);
+                    .Take(request.EndIdx > 0 ? request.EndIdx - (request.StartIdx > 0 ? request.StartIdx : 1) + 1 : int.MaxValue);
                 return new HousesForSaleResponseMessage { QueryResult = List<House, HousesForSaleQueryResultSetDataContract>(houses) };
             });
 

@@ -139,14 +139,20 @@ namespace Vortal.CommonLibrary.Entities
             ((IRelationList)this).MarkPersisted();
         }
 
-        /// <summary>Makes an aggregation list hold the entities of its ids again, once they changed by themselves.</summary>
+        /// <summary>Makes an aggregation list hold the entities of its ids again, once they changed by themselves (each item it held stands for one id).</summary>
         internal void Synchronize(Func<long, T> find)
         {
             if (_idsVersion == _ids.Version)
                 return;
             List<T> old = this.ToList();
             base.Clear();
-            base.AddRange(_ids.Select(id => old.FirstOrDefault(item => Id(item) == id) ?? find(id)));
+            foreach (long id in _ids)
+            {
+                int index = old.FindIndex(item => Id(item) == id);
+                base.Add(index < 0 ? find(id) : old[index]);
+                if (index >= 0)
+                    old.RemoveAt(index);
+            }
             _idsVersion = _ids.Version;
         }
 

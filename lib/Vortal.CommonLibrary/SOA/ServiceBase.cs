@@ -117,8 +117,8 @@ namespace Vortal.CommonLibrary.SOA
 
         protected TResponse Call<TResponse>(RequestMessageBase request, Func<TService, TResponse> operation, [CallerMemberName] string operationName = null)
         {
-            if (request.Info.ExecutionContextId == Guid.Empty && ExecutionContext.HasContext)
-                request.Info.ExecutionContextId = ExecutionContext.CurrentContext.UniqueId;
+            if (request.Info.ExecutionContextId == Guid.Empty)
+                request.Info.ExecutionContextId = ExecutionContext.HasContext ? ExecutionContext.CurrentContext.UniqueId : Guid.NewGuid();
             LatePersister.Add(Guid.NewGuid().ToString(), new ServiceOperationCallLog { Name = Name + "." + operationName, ExecutionUniqueId = request.Info.ExecutionContextId });
             if (_service == null)
                 throw new ObjectDisposedException(GetType().Name);
