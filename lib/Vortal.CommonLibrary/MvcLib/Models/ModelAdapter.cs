@@ -48,11 +48,13 @@ namespace Vortal.CommonLibrary.MvcLib.Models
             return collection.Value;
         }
 
-        /// <summary>The contract of the given type that the model's nodes fill; temporary (negative) ids go as none.</summary>
+        /// <summary>The contract of the given type (the model's own class, for an interface) that the model's nodes fill; temporary (negative) ids go as none, read-only audit fields not at all.</summary>
         public static object ToDataContract(ModelBase model, Type contractType)
         {
+            if (contractType.IsInterface)
+                contractType = contractType.Assembly.GetTypes().First(t => t.Name == model.EntityName + "DataContract" && contractType.IsAssignableFrom(t));
             object contract = Activator.CreateInstance(contractType);
-            foreach (PropertyInfo target in contractType.GetProperties().Where(p => p.CanWrite))
+            foreach (PropertyInfo target in contractType.GetProperties().Where(p => p.CanWrite && p.Name != "AuditFields"))
             {
                 if (!(model.GetType().GetProperty(target.Name)?.GetValue(model) is Node node))
                     continue;

@@ -80,8 +80,8 @@ namespace Vortal.CommonLibrary.MvcLib.Models
             return valid;
         }
 
-        /// <summary>The errors of the model's nodes, node by node, as the latest validation found them.</summary>
-        public IEnumerable<Node> InvalidNodes => Nodes().Select(node => node.Value).Where(node => node.Errors.Count > 0);
+        /// <summary>The errors of the model's nodes and of the models below it, node by node, as the latest validation found them.</summary>
+        public IEnumerable<Node> InvalidNodes => Nodes().Select(node => node.Value).Where(node => node.Errors.Count > 0).Concat(ChildModels.SelectMany(child => child.InvalidNodes));
 
         internal void MarkDirty()
         {

@@ -172,14 +172,28 @@ namespace Vortal.CommonLibrary.MvcLib.Models
         }
     }
 
-    /// <summary>The ids of an aggregation list, with those added and removed since it was read (each list exists once something went in it).</summary>
+    /// <summary>The ids of an aggregation list, with those added and removed (or changed in place) since it was read (each list exists once something went in it).</summary>
     public class AggregationIdsValueNode : ValueNode<NodeBase<Int64ValueNode>>, INodeListener
     {
         private AggregationIdList _ids = new AggregationIdList();
 
-        public List<long> AddedIds => _ids.AddedIds;
+        public List<long> AddedIds => Ids.AddedIds;
 
-        public List<long> RemovedIds => _ids.RemovedIds;
+        public List<long> RemovedIds => Ids.RemovedIds;
+
+        /// <summary>The ids, with those the list's items were changed to in place taken in.</summary>
+        private AggregationIdList Ids
+        {
+            get
+            {
+                List<long> values = Value?.Select(node => node.Value.GetValueOrDefault()).ToList() ?? new List<long>();
+                foreach (long id in _ids.Except(values).ToList())
+                    _ids.Remove(id);
+                foreach (long id in values.Except(_ids).ToList())
+                    _ids.Add(id);
+                return _ids;
+            }
+        }
 
         protected override void OnValueChanged(NodeBase<Int64ValueNode> old, NodeBase<Int64ValueNode> value)
         {
@@ -214,16 +228,16 @@ namespace Vortal.CommonLibrary.MvcLib.Models
             List<long> ids = ((AggregationListDataContract)value)?.ExistingAggregationIds ?? new List<long>();
             _ids = new AggregationIdList();
             _ids.Load(ids);
-            Load(ids.Count == 0 ? null : new NodeBase<Int64ValueNode>(ids.Select(id => new Int64ValueNode(id))) { Listener = this });
+            Load(ids.Count == 0 ? null : new NodeBase<Int64ValueNode>(ids.Select(id => new Int64ValueNode(id) { Owner = Owner })) { Listener = this });
         }
 
         internal override object ToContract(Type contractType)
         {
             return new AggregationListDataContract
             {
-                ExistingAggregationIds = new CustomList<long>(_ids),
-                NewAggregationIds = _ids.AddedIds == null ? null : new CustomList<long>(_ids.AddedIds),
-                DeletedAggregationIds = _ids.RemovedIds == null ? null : new CustomList<long>(_ids.RemovedIds)
+                ExistingAggregationIds = new CustomList<long>(Ids),
+                NewAggregationIds = AddedIds == null ? null : new CustomList<long>(AddedIds),
+                DeletedAggregationIds = RemovedIds == null ? null : new CustomList<long>(RemovedIds)
             };
         }
     }

@@ -34,18 +34,28 @@ namespace Vortal.CommonLibrary.MvcLib.TreeModel.ValueNodes
         public DateTimeValueNode(DateTime? value) : base(value) { }
     }
 
-    /// <summary>A list of texts, as a data contract carries it in a CustomList.</summary>
-    public class StringListValueNode : ValueNode<NodeBase<StringValueNode>>
+    /// <summary>A list of texts, as a data contract carries it in a CustomList; a text added or removed makes the model dirty.</summary>
+    public class StringListValueNode : ValueNode<NodeBase<StringValueNode>>, INodeListener
     {
         internal override void FromContract(object value)
         {
             var texts = (CustomList<string>)value;
-            Load(texts == null ? null : new NodeBase<StringValueNode>(texts.Select(text => new StringValueNode(text))));
+            Load(texts == null ? null : new NodeBase<StringValueNode>(texts.Select(text => new StringValueNode(text))) { Listener = this });
         }
 
         internal override object ToContract(Type contractType)
         {
             return Value == null ? null : new CustomList<string>(Value.Select(node => node.Value));
+        }
+
+        void INodeListener.Added(Node node)
+        {
+            Owner?.MarkDirty();
+        }
+
+        void INodeListener.Removed(Node node)
+        {
+            Owner?.MarkDirty();
         }
     }
 }
