@@ -52,7 +52,7 @@ namespace Vortal.CommonLibrary.MvcLib.Models
         public static object ToDataContract(ModelBase model, Type contractType)
         {
             if (contractType.IsInterface)
-                contractType = contractType.Assembly.GetTypes().First(t => t.Name == model.EntityName + "DataContract" && contractType.IsAssignableFrom(t));
+                contractType = ClassOf(contractType, model.EntityName + "DataContract");
             object contract = Activator.CreateInstance(contractType);
             foreach (PropertyInfo target in contractType.GetProperties().Where(p => p.CanWrite && p.Name != "AuditFields"))
             {
@@ -120,7 +120,12 @@ namespace Vortal.CommonLibrary.MvcLib.Models
         {
             if (!declared.IsInterface && !declared.IsAbstract)
                 return declared;
-            string name = contractType.Name.Replace("DataContract", "Model");
+            return ClassOf(declared, contractType.Name.Replace("DataContract", "Model"));
+        }
+
+        /// <summary>The class of the name that implements an interface (or derives from an abstract class), from the assembly that declares it.</summary>
+        private static Type ClassOf(Type declared, string name)
+        {
             return declared.Assembly.GetTypes().First(t => t.Name == name && declared.IsAssignableFrom(t));
         }
 
