@@ -453,7 +453,7 @@ namespace Vortal.CommonLibrary.Entities
 
         public override int GetHashCode()
         {
-            return RuntimeHelpers.GetHashCode(this);
+            return GetType().GetHashCode() ^ Id.GetHashCode(); // of what Equals compares first, so that equal entities hash alike
         }
 
         /// <summary>Notes in the current business transaction why two entities differ; answers false.</summary>

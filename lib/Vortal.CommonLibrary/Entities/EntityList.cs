@@ -56,7 +56,7 @@ namespace Vortal.CommonLibrary.Entities
                 T old = base[index];
                 base[index] = value;
                 Removed(old);
-                Added(value);
+                Added(value, index);
             }
         }
 
@@ -81,7 +81,7 @@ namespace Vortal.CommonLibrary.Entities
         public new void Insert(int index, T item)
         {
             base.Insert(index, item);
-            Added(item);
+            Added(item, index);
         }
 
         public new bool Remove(T item)
@@ -178,11 +178,11 @@ namespace Vortal.CommonLibrary.Entities
             return ((BaseEntity)(object)item).Id;
         }
 
-        private void Added(T item)
+        private void Added(T item, int index = -1)
         {
             if (_ids != null)
             {
-                _ids.Add(Id(item));
+                _ids.Insert(index < 0 ? _ids.Count : index, Id(item)); // where the item stands, so that the ids keep its order
                 _idsVersion = _ids.Version;
             }
             else if (_owner != null)

@@ -76,6 +76,8 @@ namespace Vortal.CommonLibrary.SOA
                 {
                     var child = (BaseEntity)target.GetValue(entity);
                     long id = value == null ? 0 : (long)value.GetType().GetProperty("Id").GetValue(value);
+                    if (value != null && id != 0 && child?.Id != id)
+                        continue; // not this entity's child: left alone, as a list leaves the items it does not hold
                     if (value != null && (child == null || child.Id != id))
                         child = Find(property.EntityType, id);
                     if (value != null)

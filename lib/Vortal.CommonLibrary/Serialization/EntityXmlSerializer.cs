@@ -231,7 +231,7 @@ namespace Vortal.CommonLibrary.Serialization
                 case DateTime date:
                     return date.ToString(DateFormat, CultureInfo.InvariantCulture);
                 case decimal number:
-                    return number.ToString("N", CultureInfo.InvariantCulture);
+                    return number.ToString("N" + Math.Max(2, (decimal.GetBits(number)[3] >> 16) & 0xFF), CultureInfo.InvariantCulture); // every decimal it has, two at least
                 case double number:
                     return number.ToString("R", CultureInfo.InvariantCulture);
                 case float number:

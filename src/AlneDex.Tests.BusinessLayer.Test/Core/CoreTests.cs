@@ -96,7 +96,7 @@ namespace AlneDex.Tests.BusinessLayer.Test
 
                 House house1 = new House { Name = "house1", NumberOfRooms = 1, IsForSale = true };
                 House house2 = new House { Name = "house2", NumberOfRooms = 2, IsForSale = true };
-                House house3 = new House { Name = "house3", NumberOfRooms = 3, IsForSale = false };
+                House house3 = new House { Name = "house3", NumberOfRooms = 3, IsForSale = true };
 
                 house1.Persist();
                 house2.Persist();

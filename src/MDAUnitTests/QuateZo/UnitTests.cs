@@ -73,12 +73,14 @@ namespace AlneDex.Tests.MVCLayer.Test
                 var newReference = new ChildEntityModel();
                 var newComposition = new ChildEntityListModel();
                 //* Update and Create A Child Entity OK
+                var previousReference = entity.SimpleComposition.Value;
                 entity.SimpleComposition.Value = newReference;
-                Assert.IsTrue(reference.RootEntitySimpleCompositionId.Value < 0, "Reference Id was removed");
+                Assert.IsNull(previousReference.RootEntitySimpleCompositionId.Value, "Reference Id was removed");
                 entity.ListComposition.Value.AddChildNode(new ChildEntityListModelValueNode(newComposition));
                 Assert.AreEqual(entity.Id.Value, newComposition.RootEntityListCompositionId.Value, "Refere Id was updated");
-                entity.ListComposition.Remove(composition);
-                Assert.IsTrue(composition.RootEntityListCompositionId.Value < 0, "Reference Id was removed");
+                var previousComposition = entity.ListComposition.Value.First().Value;
+                entity.ListComposition.Remove(previousComposition);
+                Assert.IsNull(previousComposition.RootEntityListCompositionId.Value, "Reference Id was removed");
                 entity.SimpleComposition.Value = null;
 
                 //Update the composition

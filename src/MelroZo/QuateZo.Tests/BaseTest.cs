@@ -50,11 +50,11 @@ namespace QuateZo.Tests
         [TearDown]
         public virtual void End()
         {
+            _counter = 0;
             _scope.Dispose();
             LatePersister.Clear();
             Assert.IsNull(BusinessTransaction.CurrentContext);
             Assert.IsNull(LatePersister.GetAll());
-            _counter = 0;
         }
     }
 }

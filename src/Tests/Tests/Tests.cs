@@ -42,7 +42,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 var data3 = new HouseModel();
                 data3.Name.Value = "house3";
                 data3.NumberOfRooms.Value = 3;
-                data3.IsForSale.Value = false;
+                data3.IsForSale.Value = true;
 
                 data1.Persist();
                 data2.Persist();

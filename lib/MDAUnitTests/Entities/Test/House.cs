@@ -52,8 +52,8 @@ namespace MDAUnitTests.Entities.Test
     public class HouseRepository : Repository<House>
     {
         /// <summary>
-        /// The houses, ordered as asked (by number of rooms, most first, unless told otherwise); a number of
-        /// rooms, or a minimum number of rooms, keeps only the houses for sale that have it.
+        /// The houses for sale, ordered as asked (by number of rooms, most first, unless told otherwise); a number
+        /// of rooms, or a minimum number of rooms, keeps only those that have it.
         /// </summary>
         public EntityList<House> HousesForSale(int? numberOfRooms = null, int? minimumNumberOfRooms = null,
             HousesForSaleOrderParamEnum orderByParam = HousesForSaleOrderParamEnum.NumberOfRoomsDesc)
@@ -61,8 +61,9 @@ namespace MDAUnitTests.Entities.Test
             return Query("HousesForSale", houses =>
             {
                 IEnumerable<House> found = houses
-                    .Where(house => numberOfRooms == null || house.IsForSale == true && house.NumberOfRooms == numberOfRooms)
-                    .Where(house => minimumNumberOfRooms == null || house.IsForSale == true && house.NumberOfRooms >= minimumNumberOfRooms);
+                    .Where(house => house.IsForSale == true)
+                    .Where(house => numberOfRooms == null || house.NumberOfRooms == numberOfRooms)
+                    .Where(house => minimumNumberOfRooms == null || house.NumberOfRooms >= minimumNumberOfRooms);
                 switch (orderByParam)
                 {
                     case HousesForSaleOrderParamEnum.IdAsc: return found.OrderBy(house => house.Id);

@@ -197,8 +197,9 @@ namespace Vortal.CommonLibrary.Entities.Dal
                     {
                         object[] old = table.Get(entity.Id);
                         int version = entity.VersionNumber;
-                        if (old != null)
-                            table.Update(entity.Id, Row(entity, meta, version + 1, old.Skip(2).Take(3).ToArray(), audit));
+                        if (old == null)
+                            throw new System.Data.DBConcurrencyException(meta.Name + " #" + entity.Id + " is no longer in the database: it was not updated.");
+                        table.Update(entity.Id, Row(entity, meta, version + 1, old.Skip(2).Take(3).ToArray(), audit));
                         entity.VersionNumber = version + 1;
                         updated++;
                         if (!asList)

@@ -820,8 +820,8 @@ namespace QuateZo.Tests
             RootEntity clone = Clone(rootEntity, rootConfig);
             Assert.IsNotNull(clone);
             Assert.AreEqual(rootEntity.Name, clone.Name);
-            Assert.IsNotNull(rootEntity.ChildEntities);
-            Assert.IsTrue(rootEntity.ChildEntitiesFilled);
+            Assert.IsNotNull(clone.ChildEntities);
+            Assert.IsTrue(clone.ChildEntitiesFilled);
             Assert.AreEqual(rootEntity.ChildEntities.Count, clone.ChildEntities.Count);
         }
 

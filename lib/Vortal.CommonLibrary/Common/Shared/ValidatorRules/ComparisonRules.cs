@@ -15,7 +15,14 @@ namespace Vortal.CommonLibrary.Common.Shared.ValidatorRules
 
         public override bool IsValid(object value)
         {
-            return !IsMissing(value) && Holds((T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture));
+            try
+            {
+                return !IsMissing(value) && Holds((T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return false; // not a value of the type: invalid, with the rule's message
+            }
         }
 
         protected abstract bool Holds(T value);

@@ -351,7 +351,7 @@ namespace QuateZo.Tests
             aggregationUnassignedEntity.Id = 3;
 
             AggregationEntity aggregationNotCarringAttributesEntity = new AggregationEntity();
-            aggregationUnassignedEntity.Id = 4;
+            aggregationNotCarringAttributesEntity.Id = 4;
 
             AggregationAttributesEntity toSerialize = new AggregationAttributesEntity();
             toSerialize.Aggregation = aggregation1Entity;

@@ -61,7 +61,7 @@ namespace AlneDex.Tests.BusinessLayer.Test
                     // but it should not erase the entity in context
                     for (int i = 0; i < 10; i++)
                     {
-                        Assert.IsFalse(aggEntity2 == AggregatedEntityGenerated.Repository.GetById(aggEntity1.Id, ignoreCache: false, returnDeleted: true),
+                        Assert.IsFalse(aggEntity2 == AggregatedEntityGenerated.Repository.GetById(aggEntity1.Id, ignoreCache: true, returnDeleted: true),
                                       "Calling ignore cache equals to true should get real objects");
                         Assert.IsTrue(context1.ContainsEntity(typeof(AggregatedEntity), aggEntity1.Id), "Object should be in context.");
                     }
