@@ -19,7 +19,7 @@ using Vortal.CommonLibrary.SOA;
 namespace QuateZo.Tests
 {
     [TestFixture]
-    public class FrameworkMendsTests : BaseTest
+    public class FrameworkTests : BaseTest
     {
         [Test]
         public void HousesForSaleAnswersNoHouseThatIsNotForSale()

@@ -17,7 +17,7 @@ using Vortal.CommonLibrary.SOA;
 namespace QuateZo.Tests
 {
     [TestFixture]
-    public class MvcModelMendsTests : BaseTest
+    public class MvcModelTests : BaseTest
     {
         [Test]
         public void ModelReadWithAuditFieldsTransformsBack()
