@@ -1,4 +1,3 @@
-using System.Linq;
 using Vortal.CommonLibrary.Entities;
 using Vortal.CommonLibrary.Entities.Dal;
 
@@ -28,9 +27,9 @@ namespace Vortal.CommonLibrary.BusinessTransactions
         protected override void ExecuteInternal()
         {
             if (Input.EntitiesToCreate != null)
-                DataLayer.Save(Input.EntitiesToCreate.Cast<BaseEntity>());
+                DataLayer.Save(Input.EntitiesToCreate);
             if (Input.EntitiesToUpdate != null)
-                DataLayer.Save(Input.EntitiesToUpdate.Cast<BaseEntity>());
+                DataLayer.Save(Input.EntitiesToUpdate);
             if (Input.EntitiesToDelete != null)
                 foreach (T entity in Input.EntitiesToDelete)
                     entity.Delete();

@@ -58,7 +58,7 @@ namespace Vortal.CommonLibrary.Entities
         /// <summary>Persists every entity of the list with its compositions, in one transaction scope, as one procedure for each class of rows written.</summary>
         public void Save(EntityList<T> entities)
         {
-            DataLayer.Save(entities.Cast<BaseEntity>());
+            DataLayer.Save(entities);
         }
 
         public void Delete(T entity)
