@@ -118,10 +118,10 @@ namespace Vortal.CommonLibrary.Entities.Dal
         /// </summary>
         internal static List<TResult> Query<TResult>(EntityMetadata meta, string name, Func<IEnumerable<BaseEntity>, IEnumerable<TResult>> query)
         {
-            bool entities = typeof(BaseEntity).IsAssignableFrom(typeof(TResult));
-            List<TResult> results = query(Read(meta, entities)).ToList();
-            EntityMetadata answered = typeof(TResult) == typeof(BaseEntity) || !entities ? meta : EntityMetadata.For(typeof(TResult));
-            Log(meta.Name + name, results.Count, entities ? Columns(TableFor(answered), true) : typeof(TResult).GetProperties().Length);
+            bool answersEntities = typeof(BaseEntity).IsAssignableFrom(typeof(TResult));
+            List<TResult> results = query(Read(meta, answersEntities)).ToList();
+            EntityMetadata answered = typeof(TResult) == typeof(BaseEntity) || !answersEntities ? meta : EntityMetadata.For(typeof(TResult));
+            Log(meta.Name + name, results.Count, answersEntities ? Columns(TableFor(answered), true) : typeof(TResult).GetProperties().Length);
             return results;
         }
 

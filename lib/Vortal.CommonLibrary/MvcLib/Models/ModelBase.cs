@@ -97,9 +97,9 @@ namespace Vortal.CommonLibrary.MvcLib.Models
         }
 
         /// <summary>Points the node "Owner + property + Id" of a child model at its owner (or at none).</summary>
-        internal static void SetBackReference(object child, ModelBase owner, string ownerModel, string property)
+        internal static void SetBackReference(object child, ModelBase owner, string ownerEntity, string property)
         {
-            var id = child?.GetType().GetProperty(ownerModel + property + "Id")?.GetValue(child) as Int64ValueNode;
+            var id = child?.GetType().GetProperty(ownerEntity + property + "Id")?.GetValue(child) as Int64ValueNode;
             if (id != null)
                 id.Value = owner?.Id.Value;
         }
