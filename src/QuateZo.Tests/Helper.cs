@@ -23,19 +23,19 @@ namespace QuateZo.Tests
         {
             var d = new Generic.PrimitiveAttributesEntity();
 
-            ((Generic.PrimitiveAttributesEntityGenerated)d).BinaryAtt = Encoding.Default.GetBytes("A byte array!");
-            ((Generic.PrimitiveAttributesEntityGenerated)d).BooleanAtt = true;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).DateTimeAtt = DateTime.UtcNow;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).DecimalAtt = Decimal.MaxValue;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).DoubleAtt = Double.MaxValue;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).EnumAtt = Generic.PrimitiveAttributeEntityLovEnum.Option1;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).GuidAtt = Guid.NewGuid();
-            ((Generic.PrimitiveAttributesEntityGenerated)d).IntAtt = Int32.MaxValue;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).LongAtt = Int64.MaxValue;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).LongTextAtt = "SOME VERY LONG TEXT";
-            ((Generic.PrimitiveAttributesEntityGenerated)d).ShortAtt = Int16.MaxValue;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).SingleAtt = Single.MaxValue;
-            ((Generic.PrimitiveAttributesEntityGenerated)d).TextAtt = "SOME TEXT";
+            d.BinaryAtt = Encoding.Default.GetBytes("A byte array!");
+            d.BooleanAtt = true;
+            d.DateTimeAtt = DateTime.UtcNow;
+            d.DecimalAtt = Decimal.MaxValue;
+            d.DoubleAtt = Double.MaxValue;
+            d.EnumAtt = Generic.PrimitiveAttributeEntityLovEnum.Option1;
+            d.GuidAtt = Guid.NewGuid();
+            d.IntAtt = Int32.MaxValue;
+            d.LongAtt = Int64.MaxValue;
+            d.LongTextAtt = "SOME VERY LONG TEXT";
+            d.ShortAtt = Int16.MaxValue;
+            d.SingleAtt = Single.MaxValue;
+            d.TextAtt = "SOME TEXT";
 
             return d;
         }

@@ -69,7 +69,7 @@ namespace AlneDex.Tests.MVCLayer.Test
 
                 CUDRootEntityResponseMessage responseMessage1 = client.CUDRootEntity(message);
 
-                RootEntityModel test_entity_1 = TestModelsAdapter.Transform((RootEntityModel)null, responseMessage1.CreatedEntities.Items[0]);
+                RootEntityModel test_entity_1 = TestModelsAdapter.Transform(null, responseMessage1.CreatedEntities.Items[0]);
 
                 Assert.AreEqual(10, test_entity_1.ListComposition.Value.ChildNodesCount);
                 Assert.IsFalse(test_entity_1.IsNew);
@@ -84,7 +84,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 message.EntitiesToUpdate.Add(test_entity_1.TransformToUpdate());
 
                 responseMessage1 = client.CUDRootEntity(message);
-                test_entity_1 = TestModelsAdapter.Transform((RootEntityModel)null, responseMessage1.UpdatedEntities.Items[0]);
+                test_entity_1 = TestModelsAdapter.Transform(null, responseMessage1.UpdatedEntities.Items[0]);
 
 
                 Assert.IsFalse(test_entity_1.IsNew);
@@ -114,7 +114,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 message.EntitiesToUpdate.Add(test_entity_1.TransformToUpdate());
 
                 responseMessage1 = client.CUDRootEntity(message);
-                test_entity_1 = TestModelsAdapter.Transform((RootEntityModel)null, responseMessage1.UpdatedEntities.Items[0]);
+                test_entity_1 = TestModelsAdapter.Transform(null, responseMessage1.UpdatedEntities.Items[0]);
 
                 Assert.IsFalse(test_entity_1.IsNew);
                 Assert.IsFalse(test_entity_1.IsDirty);
@@ -143,7 +143,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 message.EntitiesToUpdate.Add(test_entity_1.TransformToUpdate());
 
                 responseMessage1 = client.CUDRootEntity(message);
-                test_entity_1 = TestModelsAdapter.Transform((RootEntityModel)null, responseMessage1.UpdatedEntities.Items[0]);
+                test_entity_1 = TestModelsAdapter.Transform(null, responseMessage1.UpdatedEntities.Items[0]);
 
                 Assert.IsFalse(test_entity_1.IsNew);
                 Assert.IsFalse(test_entity_1.IsDirty);
@@ -180,7 +180,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 message.EntitiesToUpdate.Add(test_entity_1.TransformToUpdate());
 
                 responseMessage1 = client.CUDRootEntity(message);
-                test_entity_1 = TestModelsAdapter.Transform((RootEntityModel)null, responseMessage1.UpdatedEntities.Items[0]);
+                test_entity_1 = TestModelsAdapter.Transform(null, responseMessage1.UpdatedEntities.Items[0]);
 
                 Assert.IsFalse(test_entity_1.IsNew);
                 Assert.IsFalse(test_entity_1.IsDirty);
