@@ -28,7 +28,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 var childListResult = svc.ChildEntityListGetAll(new ChildEntityListGetAllRequestMessage(MDARequestMessageInfo()));
                 var SurvivingEntitiesBeforeTest = childListResult.QueryResult == null ? 0 : childListResult.QueryResult.Count;
                 var grandChildListResult = svc.GrandChildListEntityGetAll(new GrandChildListEntityGetAllRequestMessage(MDARequestMessageInfo()));
-                var childSurviving = grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count;
+                var grandChildSurviving = grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count;
                 //create support entity for simple aggregation
                 var mdl = new AggregatedEntityModel();
                 mdl.Name.Value = "Name";
@@ -64,7 +64,7 @@ namespace AlneDex.Tests.MVCLayer.Test
                 childListResult = svc.ChildEntityListGetAll(new ChildEntityListGetAllRequestMessage(MDARequestMessageInfo()));
                 Assert.AreEqual(SurvivingEntitiesBeforeTest, childListResult.QueryResult == null ? 0 : childListResult.QueryResult.Count - 10);
                 grandChildListResult = svc.GrandChildListEntityGetAll(new GrandChildListEntityGetAllRequestMessage(MDARequestMessageInfo()));
-                Assert.AreEqual(childSurviving, grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count - 100);
+                Assert.AreEqual(grandChildSurviving, grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count - 100);
 
                 var supportCUD2 = new CUDRootEntityRequestMessage(MDARequestMessageInfo()) { EntitiesToUpdate = new CustomListDataContract<RootEntityUpdateDataContract>() { Items = new CustomList<RootEntityUpdateDataContract>() } };
                 supportCUD2.EntitiesToUpdate.Add(TestModelsAdapter.TransformToUpdate(dmtst));
@@ -76,14 +76,14 @@ namespace AlneDex.Tests.MVCLayer.Test
                 childListResult = svc.ChildEntityListGetAll(new ChildEntityListGetAllRequestMessage(MDARequestMessageInfo()));
                 Assert.AreEqual(SurvivingEntitiesBeforeTest, childListResult.QueryResult == null ? 0 : childListResult.QueryResult.Count - 10);
                 grandChildListResult = svc.GrandChildListEntityGetAll(new GrandChildListEntityGetAllRequestMessage(MDARequestMessageInfo()));
-                Assert.AreEqual(childSurviving, grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count - 100);
+                Assert.AreEqual(grandChildSurviving, grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count - 100);
                 var supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = dmtst.Id.Value.Value };
-                var chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                var getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.AreEqual(10, dmtst.ListComposition.Value.ChildNodesCount);
                 supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = dmtst.Id.Value.Value };
-                chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.AreEqual(10, dmtst.ListComposition.Value.ChildNodesCount);
 
                 #region Remove Children
@@ -102,13 +102,13 @@ namespace AlneDex.Tests.MVCLayer.Test
                 dmtst = TestModelsAdapter.Transform(null, supportResult2.UpdatedEntities.Items[0]);
                 Assert.AreEqual(7, dmtst.ListComposition.Value.ChildNodesCount);
                 supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = dmtst.Id.Value.Value };
-                chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.AreEqual(7, dmtst.ListComposition.Value.ChildNodesCount);
                 Assert.AreEqual(remainingChildId, dmtst.ListComposition.Value[0].Value.Id.Value.Value);
                 supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = dmtst.Id.Value.Value };
-                chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.AreEqual(7, dmtst.ListComposition.Value.ChildNodesCount);
                 #endregion
 
@@ -120,8 +120,8 @@ namespace AlneDex.Tests.MVCLayer.Test
                 dmtst = TestModelsAdapter.Transform(null, supportResult2.UpdatedEntities.Items[0]);
                 Assert.AreEqual(4, dmtst.VersionNumber.Value.Value);
                 supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = dmtst.Id.Value.Value };
-                chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.AreEqual(4, dmtst.VersionNumber.Value.Value);
 
                 //do some name changing
@@ -158,15 +158,15 @@ namespace AlneDex.Tests.MVCLayer.Test
                 Assert.AreEqual(childID, dmtst.ListComposition.Value[0].Value.Children.Value[0].Value.Id.Value.Value);
                 Assert.AreEqual(8, dmtst.ListComposition.Value[0].Value.Children.Value.ChildNodesCount);
                 var supportCUD4 = new CUDRootEntityRequestMessage(MDARequestMessageInfo()) { EntitiesToUpdate = new CustomListDataContract<RootEntityUpdateDataContract>() { Items = new CustomList<RootEntityUpdateDataContract>() } };
-                var funfo = TestModelsAdapter.TransformToUpdate(dmtst);
-                funfo.ListComposition.ExistingEntities.Items[0].Children.DeletedEntities = new CustomListDataContract<Int64>() { Items = new CustomList<long>() };
-                funfo.ListComposition.ExistingEntities.Items[0].Children.DeletedEntities.AddRange(removalIds);
-                supportCUD4.EntitiesToUpdate.Add(funfo);
+                var grandChildrenUpdate = TestModelsAdapter.TransformToUpdate(dmtst);
+                grandChildrenUpdate.ListComposition.ExistingEntities.Items[0].Children.DeletedEntities = new CustomListDataContract<Int64>() { Items = new CustomList<long>() };
+                grandChildrenUpdate.ListComposition.ExistingEntities.Items[0].Children.DeletedEntities.AddRange(removalIds);
+                supportCUD4.EntitiesToUpdate.Add(grandChildrenUpdate);
                 supportResult2 = svc.CUDRootEntity(supportCUD4);
                 dmtst = TestModelsAdapter.Transform(null, supportResult2.UpdatedEntities.Items[0]);
                 supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = dmtst.Id.Value.Value };
-                chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.AreEqual(8, dmtst.ListComposition.Value[0].Value.Children.Value.ChildNodesCount);
 
                 //check propagation of name change
@@ -188,8 +188,8 @@ namespace AlneDex.Tests.MVCLayer.Test
                 Assert.AreEqual(7, dmtst.ListComposition.Value[0].Value.Children.Value[3].Value.VersionNumber.Value.Value);
                 Assert.AreEqual(7, dmtst.ListComposition.Value[0].Value.Children.Value[4].Value.VersionNumber.Value.Value);
                 supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = dmtst.Id.Value.Value };
-                chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.AreEqual(7, dmtst.ListComposition.Value[0].Value.Children.Value[1].Value.VersionNumber.Value.Value);
                 Assert.AreEqual(7, dmtst.ListComposition.Value[0].Value.Children.Value[2].Value.VersionNumber.Value.Value);
                 Assert.AreEqual(7, dmtst.ListComposition.Value[0].Value.Children.Value[3].Value.VersionNumber.Value.Value);
@@ -201,15 +201,15 @@ namespace AlneDex.Tests.MVCLayer.Test
                 supportResult2 = svc.CUDRootEntity(supportCUD6);
 
                 supportGetReq = new RootEntityGetByIdRequestMessage(MDARequestMessageInfo()) { Id = rootid };
-                chld = svc.RootEntityGetById(supportGetReq);
-                dmtst = TestModelsAdapter.Transform(null, chld.QueryResult);
+                getByIdResponse = svc.RootEntityGetById(supportGetReq);
+                dmtst = TestModelsAdapter.Transform(null, getByIdResponse.QueryResult);
                 Assert.IsNull(dmtst);
                 listResult = svc.RootEntityGetAll(new RootEntityGetAllRequestMessage(MDARequestMessageInfo()));
                 Assert.AreEqual(entityCount, listResult.QueryResult == null ? 0 : listResult.QueryResult.Count);
                 childListResult = svc.ChildEntityListGetAll(new ChildEntityListGetAllRequestMessage(MDARequestMessageInfo()));
                 Assert.AreEqual(SurvivingEntitiesBeforeTest, childListResult.QueryResult == null ? 0 : childListResult.QueryResult.Count);
                 grandChildListResult = svc.GrandChildListEntityGetAll(new GrandChildListEntityGetAllRequestMessage(MDARequestMessageInfo()));
-                Assert.AreEqual(childSurviving, grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count);
+                Assert.AreEqual(grandChildSurviving, grandChildListResult.QueryResult == null ? 0 : grandChildListResult.QueryResult.Count);
                 #endregion
             }
         }
